@@ -1,0 +1,20 @@
+using System.Windows.Forms;
+using OrionInstaller.Properties;
+using Wizard.UI;
+
+namespace OrionInstaller
+{
+    /// <summary>
+    /// Error page which is used for unsatisfied FIPS
+    /// </summary>
+    internal class ErrorPageFipsNotSupported : ErrorPage
+    {
+        public ErrorPageFipsNotSupported(string installName)
+        {
+            var text = TextContent.OINSTDATA_VB1_53;
+
+            // Sets the message shown by the base ErrorPage.
+            ErrorText = text;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using OrionInstallerLib.Variables;
+
+namespace OrionInstallerLib
+{
+	public sealed class InstallationEnabled : VariableContent<bool>
+	{
+		public InstallationEnabled(string installationType) : base(installationType)
+		{
+		}
+
+		public InstallationEnabled(bool installationEnumType) : base(installationEnumType)
+		{
+		}
+
+		protected override bool IsContentValue(string installationEnabledString, out bool installationEnabled)
+		{
+			// Any value that does not parse as a bool counts as enabled, so the content is always
+			// accepted.
+			installationEnabled = AttributeConverter.ParseBoolOrDefault(installationEnabledString, true);
+			return true;
+		}
+	}
+}
