@@ -51,13 +51,13 @@ namespace OrionInstaller
             // directly.
             switch (ValidatePath(installPath.Text))
             {
-                case InstallPathValidatorResult.Valid:
+                case InstallPathValidatorResult.Ok:
                 {
                     // Only a valid path is written back to the settings.
                     _settings.InstallPath = installPath.Text;
                     return;
                 }
-                case InstallPathValidatorResult.NotValidNcmAndCoreAreSameFolder:
+                case InstallPathValidatorResult.NcmCoreFolderSame:
                 {
                     MessageBox.Show(Resources.ChoosePathPage_CoreAndNcmSameFolder
                         , Resources.ChoosePathPage_Invalid_folder
@@ -67,7 +67,7 @@ namespace OrionInstaller
                     e.Cancel = true;
                     return;
                 }
-                case InstallPathValidatorResult.InvalidDirectoryName:
+                case InstallPathValidatorResult.InvalidNonAnsi:
                 {
                     MessageBox.Show(Resources.ChoosePathPage_Non_Ansi_Folder
                         , Resources.ChoosePathPage_Invalid_folder

@@ -145,7 +145,7 @@ namespace OrionInstaller
                     case MsiMessageType.Warning:
                     case MsiMessageType.Error:
                     case MsiMessageType.User:
-                    case MsiMessageType. FatalExit:
+                    case MsiMessageType.Fatal:
                         log.WarnFormat( "Install Message {0} - {1}", e.MessageType, e.Message );
                         ShowMessageBox( e );
                         break;
@@ -207,7 +207,7 @@ namespace OrionInstaller
             var filesInUseForm = new FilesInUseForm( itemsInUse, args.Message ) {Icon = this.GetWizard().Icon};
 
             DialogResult result = filesInUseForm.ShowDialog( this );
-            args.Result = result;
+            args.Result = (MessageResult)result;
         }
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace OrionInstaller
             OipClient.Instance.Event($"{Program.ProductName} Installer", "", $"InstallProgressPage ShowMessageBox: {args.Message}");
 
             DialogResult result = MessageBox.Show( args.Message, _settings.InstallName, args.Buttons, args.Icon, args.DefaultButton );
-            args.Result = result;
+            args.Result = (MessageResult)result;
         }
 
         /// <summary>

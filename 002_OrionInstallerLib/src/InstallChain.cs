@@ -188,7 +188,7 @@ namespace OrionInstallerLib
                 _cancelEvent.Set();
         }
 
-        public void WaitForInstall(int millisecondsTimeout)
+        public void WaitForInstall(int millisecondsTimeout = Timeout.Infinite)
         {
             if(_thread != null)
                 _thread.Join(millisecondsTimeout);

@@ -57,11 +57,7 @@ namespace OrionInstallerLib
                     return InstallPathValidatorResult.Invalid;
                 }
 
-                // A root that is not a current logical drive, such as a UNC share, yields Upgrade
-                // instead of Install.
-                return Directory.GetLogicalDrives().Contains(pathRoot, StringComparer.OrdinalIgnoreCase)
-                           ? InstallPathValidatorResult.Install
-                           : InstallPathValidatorResult.Upgrade;
+                return InstallPathValidatorResult.Ok;
             }
             catch (Exception e)
             {

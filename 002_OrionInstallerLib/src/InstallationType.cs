@@ -28,7 +28,9 @@ namespace OrionInstallerLib
 			Poller,
 			WebOnly,
 			HotStandby,
-			Free
+			Free,
+			NPMCP,
+			NPMCP_NTA
 		}
 	}
 }

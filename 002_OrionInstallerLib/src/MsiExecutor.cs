@@ -267,11 +267,10 @@ namespace OrionInstallerLib
             return String.Format("There is not enough disk space on drive {0}.  The install requires {1} KB on drive {0}, but only {2} KB of disk space is available.", record[2], record[3], record[4]);
         }
 
-        private MessageResult OnExternalUIMessage(InstallMessage type, String message, MessageButtons buttons, MessageIcon icon, MessageDefaultButton button)
+        private MessageResult OnExternalUIMessage(InstallMessage type, Record record, MessageButtons buttons, MessageIcon icon, MessageDefaultButton button)
         {
-            // The message is wrapped in a one-field record, so handlers only see text in field 0.
             // The cast between enums assumes matching numeric values.
-            return ProcessMessage(type, new Record(message), (MessageBoxButtons)buttons, (MessageBoxIcon)icon, (MessageBoxDefaultButton)button);
+            return ProcessMessage(type, record, (MessageBoxButtons)buttons, (MessageBoxIcon)icon, (MessageBoxDefaultButton)button);
         }
 
         private MessageResult FireMsiMessage(MsiMessageType messageType, String message, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)

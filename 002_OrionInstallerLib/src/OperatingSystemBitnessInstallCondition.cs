@@ -13,8 +13,8 @@ namespace OrionInstallerLib
             get
             {
                 OperatingSystemBitness systemBitness = new SystemInformation().Is64BitOS()
-                                                           ? OperatingSystemBitness.Bitness64
-                                                           : OperatingSystemBitness.Bitness32;
+                                                           ? OperatingSystemBitness.OperatingSystem64Bit
+                                                           : OperatingSystemBitness.OperatingSystem32Bit;
 
                 return RequiredBitness == systemBitness;
             }

@@ -1,4 +1,4 @@
-namespace OrionInstallerLib.OrionImprovement
+namespace OrionInstallerLib.OrionImprovement.Contracts
 {
     /// <summary>
     /// Renaming these properties changes the member names any serializer emits for them.

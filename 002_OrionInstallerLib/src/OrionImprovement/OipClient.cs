@@ -283,7 +283,7 @@ namespace OrionInstallerLib.OrionImprovement
             }
         }
 
-        public void Event(string type, string name, string message, bool success, long durationms)
+        public void Event(string type, string name, string message, bool success = true, long durationms = 0)
         {
             lock (sync)
             {

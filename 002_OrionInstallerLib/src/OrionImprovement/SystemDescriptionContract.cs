@@ -1,6 +1,6 @@
 using log4net;
 
-namespace OrionInstallerLib.OrionImprovement
+namespace OrionInstallerLib.OrionImprovement.Contracts
 {
     /// <summary>
     /// Property names are lower camel case because they become JSON keys as written.

@@ -12,7 +12,7 @@ namespace OrionInstallerLib.Utils
         Key64Bit
     }
 
-    public interface IRegistryKey2
+    public interface IRegistryKey2 : System.IDisposable
     {
         /// <summary>
         /// Values are returned as strings whatever their registry type.

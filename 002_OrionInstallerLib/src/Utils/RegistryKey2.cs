@@ -12,8 +12,8 @@ namespace OrionInstallerLib.Utils
     public class RegistryKey2 : IRegistryKey2
     {
         /// <summary>
-        /// Read-only access. The WOW64 flag picks the 32- or 64-bit view, and any view other than
-        /// Registry32, including Default, opens the 64-bit view.
+        /// Read-only access. The WOW64 flag picks the 32- or 64-bit view: Key32Bit opens the 32-bit
+        /// view, Key64Bit the 64-bit one.
         /// </summary>
         private const int KEY_QUERY_VALUE = 0x0001;
         private const int KEY_WOW64_32KEY = 0x0200;
@@ -37,7 +37,7 @@ namespace OrionInstallerLib.Utils
             var hKey = new UIntPtr(unchecked((uint)registryHive));
 
             SafeRegistryHandle handle;
-            var registrySam = KEY_QUERY_VALUE | (registryView == RegistryView.Registry32 ? KEY_WOW64_32KEY : KEY_WOW64_64KEY);
+            var registrySam = KEY_QUERY_VALUE | (registryView == RegistryView.Key32Bit ? KEY_WOW64_32KEY : KEY_WOW64_64KEY);
 
             // Null on any failure, including a missing key.
             if (NativeMethods.RegOpenKeyEx(hKey, keyName, 0, registrySam, out handle) != 0 || handle.IsInvalid)
