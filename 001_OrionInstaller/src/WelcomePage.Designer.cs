@@ -61,9 +61,9 @@ namespace OrionInstaller
             // 
             // optInCheckBox
             // 
-            this.optInCheckBox.Location = new System.Drawing.Point(191, 230);
+            this.optInCheckBox.Location = new System.Drawing.Point(191, 218);
             this.optInCheckBox.Name = "optInCheckBox";
-            this.optInCheckBox.Size = new System.Drawing.Size(294, 36);
+            this.optInCheckBox.Size = new System.Drawing.Size(294, 48);
             this.optInCheckBox.TabIndex = 3;
             this.optInCheckBox.UseVisualStyleBackColor = true;
             // 

@@ -1,7 +1,7 @@
-// Stand-in for the Wizard.UI WinForms wizard framework, which this replaces because no package
-// registry serves it. It is written from the program's calls (001_OrionInstaller/src) and holds
-// only what they use: a sheet that shows one page at a time above Back, Next, Finish, Retry and
-// Cancel buttons, and the page classes it shows.
+// This replaces the Wizard.UI WinForms wizard framework, which no package registry serves. It is
+// written from the program's calls (001_OrionInstaller/src) and holds only what they use: a sheet
+// that shows one page at a time above Back, Next, Finish, Retry and Cancel buttons, and the page
+// classes it shows.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
