@@ -25,7 +25,7 @@ namespace Wizard.UI
     }
 
     /// <summary>
-    /// The banner of an <see cref="InternalWizardPage"/>: an image with the page title over it.
+    /// The banner of an <see cref="InternalWizardPage"/>: an image with the page title on it.
     /// </summary>
     public class WizardBanner : Panel
     {
@@ -35,13 +35,13 @@ namespace Wizard.UI
         {
             Height = 56;
             BackColor = SystemColors.Window;
-            Padding = new Padding(15, 0, 15, 0);
 
+            // Sized to its text on the banner's colour: Mono does not paint a transparent label's
+            // text over a background image.
             title = new Label
             {
-                Dock = DockStyle.Fill,
-                TextAlign = ContentAlignment.MiddleLeft,
-                BackColor = Color.Transparent,
+                AutoSize = true,
+                Location = new Point(15, 21),
                 UseMnemonic = false
             };
             title.Font = new Font(title.Font, FontStyle.Bold);
@@ -54,7 +54,7 @@ namespace Wizard.UI
         }
 
         /// <summary>
-        /// Draws <paramref name="image"/> once at the banner's top-left corner, behind the title.
+        /// Draws <paramref name="image"/> once at the banner's top-left corner.
         /// </summary>
         public void SetImage(Image image)
         {
