@@ -53,10 +53,24 @@ namespace OrionInstaller
           _settings.InstallPath = upgradeManager.PreviousInstallPath;
       }
       
+            // A stop page is the wizard's only page.
+            var stopPage = GetStopPage( upgradeManager, variablesManager, expressInstallManager );
+            if ( stopPage != null )
+            {
+                AddPage( stopPage );
+                return;
+            }
+
             AddPage( new WelcomePage( _settings ) );
+            AddPage( new LanguageSelectionPage( _settings ), !_settings.IsLanguageSelectionHidden );
+            AddPage( new LanguageSelectionBlocked( _settings ), !_settings.IsLanguageSelectionHidden );
             AddPage( new EulaPage( _settings ) );
+            AddPage( new IISNotInstalledPage(), !isIisInstalled && !isPollerOnlyInstall );
 
             AddPage( new ChoosePathPage( _settings ), true );
+            // After the path page, whose path the express install uses.
+            AddPage( new ExpressInstallPage( _settings, _chain, expressInstallManager ), expressInstallManager.IsExpressInstallAvailable );
+            AddPage( new DPIWinPcapInstallPage( dpiWinPcapInstallManager, upgradeManager.PreviousInstallPath != null ), dpiWinPcapInstallManager.ShowConfirmationScreen );
 
             AddPage( new ReadyToInstallPage( _settings ) );
             AddPage( new InstallProgressPage( _settings, _chain, upgradeManager ) );
@@ -90,7 +104,8 @@ namespace OrionInstaller
 
         /// <summary>
         /// Returns the "nothing to do" page when no installer needs to run or NPM is already
-        /// current, and null otherwise.
+        /// current, an error page when the installed core product is older than the minimum, the
+        /// machine's FIPS policy is on or WSUS is installed, and null otherwise.
         /// </summary>
         private WizardPage GetStopPage(UpgradeManager upgradeManager,
                                        VariablesManager variablesManager,
@@ -100,6 +115,25 @@ namespace OrionInstaller
             {
                 OipEvent("Initializing", "InstallWizardSheet", $"ErrorPageNothingToDo: Has Installers to Run: {_chain.HasInstallersToRun} IsOlderNPMInstallation: {IsOlderNPMInstallation}", false, 0);
                 return new ErrorPageNothingToDo( _settings.InstallName );
+            }
+
+            if (upgradeManager.IsCoreVersionTooOld)
+            {
+                OipEvent("Initializing", "InstallWizardSheet", "ErrorPage: " + upgradeManager.MinimumCoreVersionErrorMessage, false, 0);
+                return new ErrorPage { ErrorText = upgradeManager.MinimumCoreVersionErrorMessage };
+            }
+
+            var systemInformation = new OrionInstallerLib.SystemInformation();
+            if (systemInformation.IsFipsEnabled)
+            {
+                OipEvent("Initializing", "InstallWizardSheet", "ErrorPageFipsNotSupported", false, 0);
+                return new ErrorPageFipsNotSupported( _settings.InstallName );
+            }
+
+            if (systemInformation.IsWsusInstalled)
+            {
+                OipEvent("Initializing", "InstallWizardSheet", "ErrorPageWSUSDetected", false, 0);
+                return new ErrorPageWSUSDetected( _settings.InstallName );
             }
 
             return null;
@@ -125,12 +159,12 @@ namespace OrionInstaller
         #region Overrides
 
         /// <summary>
-        /// On the finished page cancel simply closes the wizard; anywhere else the user is asked to
-        /// confirm first, with No as the default.
+        /// On the finished page, or a stop page, cancel simply closes the wizard; anywhere else the
+        /// user is asked to confirm first, with No as the default.
         /// </summary>
         protected override void OnQueryCancel( System.ComponentModel.CancelEventArgs e )
         {
-            if ( GetActivePage() == _finishedPage )
+            if ( GetActivePage() == _finishedPage || _finishedPage == null )
             {
                 return;
             }

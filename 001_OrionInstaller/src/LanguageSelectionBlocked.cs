@@ -166,9 +166,11 @@ namespace OrionInstaller
 
         private void LanguageSelectionPage_ChangeUiCulture(Object sender, UICultureEventArgs e)
         {
+            // Before a language is chosen or loaded, the program's culture stands in, as on the
+            // language page.
             if (String.IsNullOrEmpty(previousAsianCulture))
             {
-                previousAsianCulture = _settings.InstallerCulture;
+                previousAsianCulture = _settings.InstallerCulture ?? Program.CurrentUIculture;
             }
 
             if (linkLabelKB.Links.Count > 0)

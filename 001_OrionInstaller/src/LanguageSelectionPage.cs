@@ -177,7 +177,8 @@ namespace OrionInstaller
             LanguageIndex.Add("en");
             this.listBoxLanguageSelection.Items.Add("English is my preferred language.");
             var resourceManager = new ResourceManager("OrionInstaller.TextContent", Assembly.GetExecutingAssembly()); 
-            foreach (CultureInfo ci in CultureInfo.GetCultures(CultureTypes.FrameworkCultures))
+            // AllCultures holds the framework's cultures too; Mono lists none for FrameworkCultures.
+            foreach (CultureInfo ci in CultureInfo.GetCultures(CultureTypes.AllCultures))
             {
                 
                 // tryParents is false, so only cultures with their own resource set are listed.

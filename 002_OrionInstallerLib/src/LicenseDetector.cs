@@ -13,8 +13,8 @@ namespace OrionInstallerLib
         public static void GetOrSetOipHadLicenseAtSetup()
         {
             log.Info("Starting initialization of registry key HadLicenseAtSetup.");
-            // A read failure is logged and the callback returns true, which becomes the fallback
-            // result.
+            // A read failure is logged and the callback returns true (handled), so the result is
+            // null.
             var hadLicenseAtStart = Registry3264.GetOrionHadLicenseAtSetup(ex =>
             {
                 log.Error("Cannot read registry key HadLicenseAtSetup.", ex);

@@ -23,6 +23,32 @@ namespace OrionInstallerLib
         }
 
         /// <summary>
+        /// The machine's FIPS policy: FipsAlgorithmPolicy's Enabled value is 1.
+        /// </summary>
+        public bool IsFipsEnabled
+        {
+            get
+            {
+                int enabled;
+                return Registry3264.TryGet(RegistryHive.LocalMachine, @"SYSTEM\CurrentControlSet\Control\Lsa\FipsAlgorithmPolicy", "Enabled", out enabled) && enabled == 1;
+            }
+        }
+
+        /// <summary>
+        /// WSUS setup registers itself under Update Services.
+        /// </summary>
+        public bool IsWsusInstalled
+        {
+            get
+            {
+                using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Update Services\Server\Setup"))
+                {
+                    return key != null;
+                }
+            }
+        }
+
+        /// <summary>
         /// IIS 7 came with Windows Vista and Server 2008, version 6.0.
         /// </summary>
         public bool IsPreIIS7OperatingSystem
