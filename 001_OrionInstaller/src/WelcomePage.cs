@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Configuration;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Wizard.UI;
 using OrionInstallerLib;
@@ -21,9 +22,11 @@ namespace OrionInstaller
 
             InitializeComponent();
 
-            // Without the setting the client keeps its own default address.
+            // Without the setting the client keeps its own default address. The request runs off
+            // the UI thread: its completion must not wait for this thread's message loop.
             var address = ConfigurationManager.AppSettings["GeoLocationServiceUrl"];
-            optInCheckBox.Checked = new GeoLocationClient(string.IsNullOrEmpty(address) ? null : new Uri(address), TimeSpan.FromSeconds(5)).GetDefaultOptIn();
+            var client = new GeoLocationClient(string.IsNullOrEmpty(address) ? null : new Uri(address), TimeSpan.FromSeconds(5));
+            optInCheckBox.Checked = Task.Run(() => client.GetDefaultOptIn()).Result;
         }
 
         private void WelcomePage_Load(object sender, EventArgs e)

@@ -138,7 +138,7 @@ namespace ImprovementService
                 request.InputStream.CopyTo(output);
             }
             File.Move(file + ".part", file);
-            return "null"; // a JSON null, which WebApiClient.Post<object> reads back
+            return "{}"; // an empty JSON object, which WebApiClient.Post<object> reads back (Mono reads no bare null)
         }
 
         private bool LookUpOptIn(string address)
