@@ -116,7 +116,8 @@ namespace OrionInstallerLib
             {
                 process.WaitForExit((int)TimeSpan.FromSeconds(1).TotalMilliseconds);
                 TimeSpan timeElapsed = DateTime.Now - startTime;
-                int percentComplete = (int)((timeElapsed.TotalSeconds / expectedDurationInSeconds) * 100);
+                // Without an expected duration only the final 100 is reported.
+                int percentComplete = expectedDurationInSeconds > 0 ? (int)((timeElapsed.TotalSeconds / expectedDurationInSeconds) * 100) : 0;
                 percentComplete = Math.Min(percentComplete, 100);
                 if (_lastPercentComplete != percentComplete)
                 {

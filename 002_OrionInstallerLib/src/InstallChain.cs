@@ -322,8 +322,8 @@ namespace OrionInstallerLib
                     patchFullPath = ArchiveInstaller(patchFullPath, true);
             }
 
-            // The pending rename list is cleared before the package runs and restored afterwards.
-            // The restore is skipped if the package throws, and the list then stays cleared.
+            // The pending rename list is cleared before the package runs and restored afterwards,
+            // also when the package throws.
             object pendingRegistry = string.Empty;
             if (info.PostponePendingRenameFilesRegistry)
             {
@@ -336,99 +336,104 @@ namespace OrionInstallerLib
                 Registry3264.SavePendingFileRenameOperations(string.Empty);
             }
 
-            switch (info.InstallerType)
+            try
             {
-                case InstallerType.WindowsInstaller:
-                    var executor = new MsiExecutor(fullPath);
-                    executor.MsiMessage += (s, e) => InstallMessage(this, e);
-                    executor.FilesInUse += (s, e) => InstallFilesInUse(this, e);
-                    executor.ProgressChanged += (s, e) => ProgressChangedHandler(e.Percent, startingTick, info.InstallTickCount, totalTickCount);
-                    executor.QueryCancel += (s, e) => e.Cancel = _cancelEvent.WaitOne(0, false);
+                switch (info.InstallerType)
+                {
+                    case InstallerType.WindowsInstaller:
+                        var executor = new MsiExecutor(fullPath);
+                        executor.MsiMessage += (s, e) => InstallMessage(this, e);
+                        executor.FilesInUse += (s, e) => InstallFilesInUse(this, e);
+                        executor.ProgressChanged += (s, e) => ProgressChangedHandler(e.Percent, startingTick, info.InstallTickCount, totalTickCount);
+                        executor.QueryCancel += (s, e) => e.Cancel = _cancelEvent.WaitOne(0, false);
 
-                    var commandLine = parser.Parse(info.CommandLine);
+                        var commandLine = parser.Parse(info.CommandLine);
 
-                    var newDatabaseInfo = MsiDatabaseInfo.FromMsiFile(fullPath);
-                    var installedDatabaseInfo = MsiDatabaseInfo.FromInstalledProduct(newDatabaseInfo.UpgradeCode);
+                        var newDatabaseInfo = MsiDatabaseInfo.FromMsiFile(fullPath);
+                        var installedDatabaseInfo = MsiDatabaseInfo.FromInstalledProduct(newDatabaseInfo.UpgradeCode);
 
-                    if (info.SkipSameVersion && IsVersionEqual(newDatabaseInfo, installedDatabaseInfo))
-                    {
-                        _log.DebugFormat("Skipping same version.");
-                    }
-                    else
-                    {
-                        // A same-version rebuild with a new package code is rejected by Windows
-                        // Installer unless it is forced to reinstall everything.
-                        if (IsMsiSmallUpdateOrMinorUpgrade(newDatabaseInfo, installedDatabaseInfo))
+                        if (info.SkipSameVersion && IsVersionEqual(newDatabaseInfo, installedDatabaseInfo))
                         {
-                            // needed to make MSI believe that we have a different version than the installed one, so it can overwrite or modify it
-                            commandLine += " REINSTALL=ALL REINSTALLMODE=vamus ";
+                            _log.DebugFormat("Skipping same version.");
                         }
-
-                        // Reboots are suppressed here and only recorded through NeedsReboot, so
-                        // the caller decides when to restart.
-                        commandLine += " REBOOT=ReallySuppress ";
-
-                        var culture = _variablesManager.Evaluate("InstallerCulture");
-                        _log.DebugFormat("InstallerCulture is '{0}'",culture);
-                        commandLine += GetTransformsString(fullPath, culture, GetEmbeddedTransforms);
-
-                        if (!string.IsNullOrEmpty(_variablesManager.Evaluate("PseudoLocalesEnabledFlag")))
+                        else
                         {
-                            commandLine += _variablesManager.Evaluate("PseudoLocalesEnabledFlag");
-                            _log.DebugFormat("PseudoLocalesEnabledFlag is '{0}'",
-                                             _variablesManager.Evaluate("PseudoLocalesEnabledFlag"));
-                        }
-
-                        // The test is on the original patch path, but the possibly archived path
-                        // is the one passed to the installer.
-                        if (!string.IsNullOrEmpty(info.PatchFullPath))
-                            commandLine += string.Format(" PATCH=\"{0}\" ",  patchFullPath);
-                        
-                        // Promotion applies only when the exact same package is already installed.
-                        // The stored configuration is then rewritten to the currently evaluated
-                        // installation type if the two differ.
-                        var shouldUpdateInstallationType = info.SupportsPromotion && installedDatabaseInfo != null && newDatabaseInfo.ProductCode == installedDatabaseInfo.ProductCode && newDatabaseInfo.PackageCode == installedDatabaseInfo.PackageCode;
-                        
-                        executor.Execute(commandLine, shouldUpdateInstallationType);
-                        if (shouldUpdateInstallationType)
-                        {
-                            var currentConfiguration = Registry3264.GetCurrentConfiguration();
-                            var configuration = InstallationType.Evaluate(_variablesManager).ToString();
-                            if (!configuration.Equals(currentConfiguration, StringComparison.OrdinalIgnoreCase))
+                            // A same-version rebuild with a new package code is rejected by Windows
+                            // Installer unless it is forced to reinstall everything.
+                            if (IsMsiSmallUpdateOrMinorUpgrade(newDatabaseInfo, installedDatabaseInfo))
                             {
-                                Registry3264.SetConfiguration(configuration.ToUpper(), null);
+                                // needed to make MSI believe that we have a different version than the installed one, so it can overwrite or modify it
+                                commandLine += " REINSTALL=ALL REINSTALLMODE=vamus ";
                             }
+
+                            // Reboots are suppressed here and only recorded through NeedsReboot, so
+                            // the caller decides when to restart.
+                            commandLine += " REBOOT=ReallySuppress ";
+
+                            var culture = _variablesManager.Evaluate("InstallerCulture");
+                            _log.DebugFormat("InstallerCulture is '{0}'",culture);
+                            commandLine += GetTransformsString(fullPath, culture, GetEmbeddedTransforms);
+
+                            if (!string.IsNullOrEmpty(_variablesManager.Evaluate("PseudoLocalesEnabledFlag")))
+                            {
+                                commandLine += _variablesManager.Evaluate("PseudoLocalesEnabledFlag");
+                                _log.DebugFormat("PseudoLocalesEnabledFlag is '{0}'",
+                                                 _variablesManager.Evaluate("PseudoLocalesEnabledFlag"));
+                            }
+
+                            // The test is on the original patch path, but the possibly archived path
+                            // is the one passed to the installer.
+                            if (!string.IsNullOrEmpty(info.PatchFullPath))
+                                commandLine += string.Format(" PATCH=\"{0}\" ",  patchFullPath);
+                        
+                            // Promotion applies only when the exact same package is already installed.
+                            // The stored configuration is then rewritten to the currently evaluated
+                            // installation type if the two differ.
+                            var shouldUpdateInstallationType = info.SupportsPromotion && installedDatabaseInfo != null && newDatabaseInfo.ProductCode == installedDatabaseInfo.ProductCode && newDatabaseInfo.PackageCode == installedDatabaseInfo.PackageCode;
+                        
+                            executor.Execute(commandLine, shouldUpdateInstallationType);
+                            if (shouldUpdateInstallationType)
+                            {
+                                var currentConfiguration = Registry3264.GetCurrentConfiguration();
+                                var configuration = InstallationType.Evaluate(_variablesManager).ToString();
+                                if (!configuration.Equals(currentConfiguration, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    Registry3264.SetConfiguration(configuration.ToUpper(), null);
+                                }
+                            }
+
+                            // The OR keeps any earlier reboot request, including one set by -REBOOT on
+                            // the command line.
+                            NeedsReboot |= executor.RebootRequired;
+                            _log.DebugFormat("Needs Reboot: {0}", NeedsReboot);
                         }
+                        break;
 
-                        // The OR keeps any earlier reboot request, including one set by -REBOOT on
-                        // the command line.
-                        NeedsReboot |= executor.RebootRequired;
+                    case InstallerType.Executable:
+                        var exeExecutor = new ExecutableInstallerExecutor(fullPath);
+                        exeExecutor.ProgressChanged += (s, e) => ProgressChangedHandler(e.Percent, startingTick, info.InstallTickCount, totalTickCount);
+                        var parsedCommandLine = parser.Parse(info.CommandLine);
+                        exeExecutor.Execute(parsedCommandLine, info.ExpectedDurationInSeconds);
+                        ValidateExitCode(info, exeExecutor.ExitCode);
+
+                        NeedsReboot |= info.ExitCodeRequiresReboot(exeExecutor.ExitCode);
                         _log.DebugFormat("Needs Reboot: {0}", NeedsReboot);
-                    }
-                    break;
+                        break;
+                    case InstallerType.Payload:
+                        break;
 
-                case InstallerType.Executable:
-                    var exeExecutor = new ExecutableInstallerExecutor(fullPath);
-                    exeExecutor.ProgressChanged += (s, e) => ProgressChangedHandler(e.Percent, startingTick, info.InstallTickCount, totalTickCount);
-                    var parsedCommandLine = parser.Parse(info.CommandLine);
-                    exeExecutor.Execute(parsedCommandLine, info.ExpectedDurationInSeconds);
-                    ValidateExitCode(info, exeExecutor.ExitCode);
-
-                    NeedsReboot |= info.ExitCodeRequiresReboot(exeExecutor.ExitCode);
-                    _log.DebugFormat("Needs Reboot: {0}", NeedsReboot);
-                    break;
-                case InstallerType.Payload:
-                    break;
-
-                default:
-                    // Any installer type other than the three handled above is rejected.
-                    throw new ArgumentOutOfRangeException();
+                    default:
+                        // Any installer type other than the three handled above is rejected.
+                        throw new ArgumentOutOfRangeException();
+                }
             }
-
-            if (info.PostponePendingRenameFilesRegistry)
+            finally
             {
-                _log.DebugFormat("Setting HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Session Manager\\PendingFileRenameOperations content back.");
-                Registry3264.SavePendingFileRenameOperations(pendingRegistry);
+                if (info.PostponePendingRenameFilesRegistry)
+                {
+                    _log.DebugFormat("Setting HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Session Manager\\PendingFileRenameOperations content back.");
+                    Registry3264.SavePendingFileRenameOperations(pendingRegistry);
+                }
             }
         }
 

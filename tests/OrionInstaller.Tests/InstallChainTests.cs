@@ -25,7 +25,7 @@ namespace OrionInstaller.Tests
             Directory.CreateDirectory(_dir);
             InstallerSettings.SubInstallersFolder = _dir;
             InstallerSettings.InstallerArchiveFolder = Path.Combine(_dir, "archive");
-            InstallerSettings.InstallerLogFolder = Path.Combine(_dir, "logs");
+            InstallerSettings.InstallerLogFolder = Path.Combine(Path.GetTempPath(), "chain-tests", "logs"); // not deleted: the installer keeps logging there
             Environment.SetEnvironmentVariable("_SWI_UploadServerRoot", "http://127.0.0.1:9/oip/"); // nothing listens there
             OipClient.Initialize(Guid.NewGuid().ToString("N"));
         }
@@ -38,7 +38,7 @@ namespace OrionInstaller.Tests
 
         /// <summary>
         /// Writes folder/InstallManifest.config around the body ("{dir}" is the temp folder) and its files, in that
-        /// folder: "x.sh:3" a script that adds "x" to ran.txt and exits with 3, "x.msi" a new package, else a payload.
+        /// folder: "x.sh:3" a script that adds "x" to ran.txt and exits with 3 a moment later, "x.msi" a new package, else a payload.
         /// </summary>
         private string Write(string folder, string body, params string[] files)
         {
@@ -49,7 +49,7 @@ namespace OrionInstaller.Tests
                 var path = Path.Combine(_dir, folder, name);
                 if (name.EndsWith(".sh"))
                 {
-                    File.WriteAllText(path, string.Format("#!/bin/sh\necho {0} >> {1}/ran.txt\nexit {2}\n", Path.GetFileNameWithoutExtension(name), _dir, file.Contains(':') ? file.Split(':')[1] : "0"));
+                    File.WriteAllText(path, string.Format("#!/bin/sh\necho {0} >> {1}/ran.txt\nsleep 0.1\nexit {2}\n", Path.GetFileNameWithoutExtension(name), _dir, file.Contains(':') ? file.Split(':')[1] : "0"));
                     Process.Start("chmod", "+x " + path).WaitForExit();
                 }
                 else
@@ -89,9 +89,9 @@ namespace OrionInstaller.Tests
         public void Chain_InstallsPackageExecutableAndPayload_WithRisingProgress_RebootCode_ArchiveCopies()
         {
             var chain = Load(Write("", @"<Installers>
+                <Installer Name='Data' FileName='data.bin' InstallerType='Payload' InstallTickCount='20'/>
                 <Installer Name='Core' FileName='Core.msi' InstallTickCount='50' ArchiveInstaller='true'><MsiInstallCondition/></Installer>
                 <Installer Name='Tools' FileName='tools.sh' InstallerType='Executable' InstallTickCount='30' ValidExitCodes='0' RebootRequiredExitCodes='3'/>
-                <Installer Name='Data' FileName='data.bin' InstallerType='Payload' InstallTickCount='20'/>
                 <Installer Name='Old' FileName='old.bin' InstallerType='Payload' Enabled='false' ArchiveInstaller='true'/></Installers>",
                 "Core.msi", "tools.sh:3", "data.bin", "old.bin"));
             var percents = new System.Collections.Generic.List<int>();
@@ -134,11 +134,11 @@ namespace OrionInstaller.Tests
         [Fact]
         public void Chain_PostponedPendingRenames_AreRestoredEvenWhenTheInstallerFails()
         {
-            Registry3264.SavePendingFileRenameOperations(new[] { @"\??\/tmp/a", "" });
+            Registry3264.SavePendingFileRenameOperations(new[] { @"\??\/tmp/a", @"!\??\/tmp/b" });
             var chain = Run(Load(Write("", "<Installers><Installer FileName='a.sh' InstallerType='Executable' ValidExitCodes='0' PostponePendingRenameFilesRegistry='true'/></Installers>", "a.sh:1")));
 
             Assert.True(chain.InstallFailed);
-            Assert.Equal(new[] { @"\??\/tmp/a", "" }, (string[])Registry3264.LoadPendingFileRenameOperations());
+            Assert.Equal(new[] { @"\??\/tmp/a", @"!\??\/tmp/b" }, (string[])Registry3264.LoadPendingFileRenameOperations());
             Registry3264.SavePendingFileRenameOperations(null);
         }
 

@@ -71,18 +71,18 @@ namespace OrionInstallerLib.PreInstall
             ModuleInstallFolder = moduleInstallFolder;
             ProductName = productName;
             ProductVersion = productVersion;
-            // Exactly one underscore is required. A name like "a_b_c" splits into three parts,
-            // leaving ProductTag and ProductVersionInternal null while the object stays usable.
+            // Exactly one underscore and a version of at least major.minor are required. A name
+            // like "a_b_c" or "core_1" leaves ProductTag and ProductVersionInternal null while the
+            // object stays usable.
             var parsed = moduleInstallFolder.Split(new[] { '_' });
-            if (parsed.Length != 2)
+            Version version;
+            if (parsed.Length != 2 || !Version.TryParse(parsed[1], out version))
             {
                 log.ErrorFormat("Invalid format of installer folder {0}", moduleInstallFolder);
                 return;
             }
             ProductTag = parsed[0];
-            // Version parsing needs at least major.minor. A folder like "core_1" or one with a
-            // non-numeric version throws here rather than logging.
-            ProductVersionInternal = new Version(parsed[1]);
+            ProductVersionInternal = version;
         }
 
         public Version ProductVersionInternal { get; private set; }

@@ -45,13 +45,13 @@ namespace OrionInstallerLib.PreInstall
             }
 
             var rootDi = new DirectoryInfo(baseFolder);
-            // Only folders containing an underscore are considered. The constructor still rejects
-            // names with more than one.
+            // Only folders containing an underscore are considered; those the constructor cannot
+            // parse into a tag and a version are skipped.
             var installFoldersInfo = rootDi.GetDirectories("*_*");
             foreach (var dirInstallFolder in installFoldersInfo)
             {
                 var moduleInstallerInfo = ModuleInstallerInfo.Create(dirInstallFolder.FullName);
-                if (moduleInstallerInfo != null)
+                if (moduleInstallerInfo.ProductTag != null)
                 {
                     items.Add(moduleInstallerInfo);
                 }

@@ -17,7 +17,7 @@ namespace OrionInstallerLib.Utils
     /// </summary>
     public class ManifestCombiner
     {
-        public ManifestCombiner() : this(TemplateInstallmanifestConfig,InstallerSettings.SubInstallersFolder, ManifestPaths.Load())
+        public ManifestCombiner() : this(Path.Combine(InstallerSettings.SubInstallersFolder, TemplateInstallmanifestConfig), InstallerSettings.SubInstallersFolder, ManifestPaths.Load(Path.Combine(InstallerSettings.SubInstallersFolder, ManifestPaths.DefaultPath)))
         {
         }
 
@@ -135,8 +135,8 @@ namespace OrionInstallerLib.Utils
         private readonly XElement templateRoot;
 
         /// <summary>
-        /// The template and the output share one file name, so Save() overwrites the template the
-        /// default constructor read, in the current directory.
+        /// The template and the output share one file name; Save() writes it in the current
+        /// directory.
         /// </summary>
         private const string TemplateInstallmanifestConfig = "InstallManifest.config";
         private const string InstallmanifestConfig = "InstallManifest.config";
