@@ -24,12 +24,13 @@ namespace OrionInstaller.Tests
         }
 
         /// <summary>
-        /// A manifest named Orion Test with the given Settings children and Installers children.
+        /// A manifest named Orion Test with the given Settings children, Installers children and
+        /// elements after them.
         /// </summary>
-        public static string Manifest(string settings, string installers)
+        public static string Manifest(string settings, string installers, string more = "")
         {
             return "<InstallManifest><Settings><Name>Orion Test</Name><InstallPath>" + Path.Combine(Path.GetTempPath(), "OrionTestInstall") +
-                   "</InstallPath>" + settings + "</Settings><Installers>" + installers + "</Installers></InstallManifest>";
+                   "</InstallPath>" + settings + "</Settings><Installers>" + installers + "</Installers>" + more + "</InstallManifest>";
         }
 
         /// <summary>
@@ -91,6 +92,31 @@ namespace OrionInstaller.Tests
         {
             ((Button)sheet.AcceptButton).PerformClick();
             Pump();
+        }
+
+        /// <summary>
+        /// Answers the next modal dialog (a MessageBox, the files-in-use form) with the result, from
+        /// a timer that its modal loop runs; the dialog answered is put in the returned array.
+        /// </summary>
+        public static Form[] Answer(DialogResult result)
+        {
+            var answered = new Form[1];
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form.Modal)
+                    {
+                        timer.Dispose();
+                        form.DialogResult = result;
+                        answered[0] = form;
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            return answered;
         }
 
         /// <summary>
