@@ -69,9 +69,10 @@ namespace OrionInstaller
             // 
             // optInLinkLabel
             // 
-            this.optInLinkLabel.Location = new System.Drawing.Point(208, 268);
+            this.optInLinkLabel.AutoSize = true;
+            this.optInLinkLabel.Location = new System.Drawing.Point(208, 272);
             this.optInLinkLabel.Name = "optInLinkLabel";
-            this.optInLinkLabel.Size = new System.Drawing.Size(277, 18);
+            this.optInLinkLabel.Size = new System.Drawing.Size(277, 13);
             this.optInLinkLabel.TabIndex = 4;
             this.optInLinkLabel.TabStop = true;
             this.optInLinkLabel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.optInLinkLabel_LinkClicked);

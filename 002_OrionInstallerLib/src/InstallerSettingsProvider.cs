@@ -51,7 +51,7 @@ namespace OrionInstallerLib
                 else if (version.Revision > -1 && version.Build > version.Revision)
                     settings.InstallVersion = version.ToString(2) + "." + version.Revision;
                 else
-                    settings.InstallVersion = version.ToString(3);
+                    settings.InstallVersion = version.ToString(version.Build < 0 ? 2 : 3);
             }
 
             settings.InstallationCoreOnly = installationCoreOnly;

@@ -14,7 +14,7 @@ namespace OrionInstaller.Tests
     {
         private static XElement Manifest(string body)
         {
-            return XElement.Parse("<InstallManifest><Settings><Name>Orion</Name><InstallationType>$(InstallationType)</InstallationType><NoLanguageSelection/></Settings>" + body + "</InstallManifest>");
+            return XElement.Parse("<InstallManifest><Settings><Name>Orion</Name><Version>2020.2</Version><InstallationType>$(InstallationType)</InstallationType><NoLanguageSelection/></Settings>" + body + "</InstallManifest>");
         }
 
         [Fact]
@@ -25,6 +25,7 @@ namespace OrionInstaller.Tests
             var settings = new InstallerSettingsProvider().LoadFromXml(root, vm);
             new VariableFactory().LoadVariables(root, vm); // as InstallChain.LoadFromXml does
             Assert.Equal("FULL", settings.InstallationTypeAsConfigurationString);
+            Assert.Equal("2020.2", settings.InstallVersion);
             Assert.False(settings.IsSilentInstall);
 
             var args = new[] { "setup.exe", "/s", "/NoTests", "/SessionID=abc", "/SkipActions=Stop,Start", "/InstallationType=Poller" };
