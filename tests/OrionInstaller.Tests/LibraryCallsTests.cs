@@ -112,13 +112,11 @@ namespace OrionInstaller.Tests
         [Fact]
         public void ModuleDescription_RequiresUpgrade_FromInstalledProductOrRegistryEntry()
         {
-            var dir = Path.Combine(Path.GetTempPath(), Unique(""));
-            Directory.CreateDirectory(dir);
             var upgradeCode = Guid.NewGuid().ToString("B");
-            var package = Path.Combine(dir, "module.msi");
-            File.WriteAllLines(package, new[] { "ProductCode=" + Guid.NewGuid().ToString("B").ToUpperInvariant(), "UpgradeCode=" + upgradeCode, "ProductName=Module", "ProductVersion=10.4.15" });
+            var package = Path.GetTempFileName();
+            File.WriteAllText(package, WizardHarness.Package(Guid.NewGuid().ToString("B").ToUpperInvariant(), upgradeCode, "10.4.15"));
             Installer.InstallProduct(package, "");
-            Directory.Delete(dir, true);
+            File.Delete(package);
 
             var npm = new ModuleDescription { Key = "NPM", UpgradeCode = upgradeCode, RequiredVersion = "10.5" };
             Assert.Equal("10.4.15", npm.InstalledVersion);
