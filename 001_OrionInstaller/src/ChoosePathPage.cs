@@ -26,16 +26,18 @@ namespace OrionInstaller
 
         private void browseButton_Click(object sender, EventArgs e)
         {
-            FolderBrowserDialog dialog = new FolderBrowserDialog();
-            dialog.Description = TextContent.OINSTDATA_VB1_82;
-            dialog.SelectedPath = _settings.InstallPath;
-            dialog.ShowNewFolderButton = true;
-            if (dialog.ShowDialog(this) == DialogResult.OK)
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
             {
-                // The settings take the chosen folder at once. It is validated only when Next is
-                // pressed.
-                _settings.InstallPath = dialog.SelectedPath;
-                installPath.Text = _settings.InstallPath;
+                dialog.Description = TextContent.OINSTDATA_VB1_82;
+                dialog.SelectedPath = _settings.InstallPath;
+                dialog.ShowNewFolderButton = true;
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    // The settings take the chosen folder at once. It is validated only when Next is
+                    // pressed.
+                    _settings.InstallPath = dialog.SelectedPath;
+                    installPath.Text = _settings.InstallPath;
+                }
             }
         }
 

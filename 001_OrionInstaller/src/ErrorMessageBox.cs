@@ -120,15 +120,16 @@ namespace OrionInstaller
         /// <returns>Dialog result</returns>
         public static DialogResult Show(Exception exception)
         {
-            ErrorMessageBox messageBox = new ErrorMessageBox();
+            using (ErrorMessageBox messageBox = new ErrorMessageBox())
+            {
+                // A null exception shows empty details instead of throwing.
+                messageBox.messageDetailsTextBox.Text = exception != null ? exception.ToString() : String.Empty;
+                if (messageBox.knowledgeBaseLink.Links.Count > 0 && exception != null)
+                    messageBox.knowledgeBaseLink.Links[0].LinkData = String.Format(TextContent.ErrorMessageBox_KnowledgeBaseUrl, TextContent.CurrentHelpLanguage);
 
-            // A null exception shows empty details instead of throwing.
-            messageBox.messageDetailsTextBox.Text = exception != null ? exception.ToString() : String.Empty;
-            if (messageBox.knowledgeBaseLink.Links.Count > 0 && exception != null)
-                messageBox.knowledgeBaseLink.Links[0].LinkData = String.Format(TextContent.ErrorMessageBox_KnowledgeBaseUrl, TextContent.CurrentHelpLanguage);
-            
-            // Modal, so this returns only after the box is closed.
-            return messageBox.ShowDialog();
+                // Modal, so this returns only after the box is closed.
+                return messageBox.ShowDialog();
+            }
         }
 
         /// <summary>
@@ -138,10 +139,11 @@ namespace OrionInstaller
         /// <returns>Dialog result</returns>
         public static DialogResult Show(string details)
         {
-            var messageBox = new ErrorMessageBox();
-
-            messageBox.messageDetailsTextBox.Text = details;
-            return messageBox.ShowDialog();
+            using (var messageBox = new ErrorMessageBox())
+            {
+                messageBox.messageDetailsTextBox.Text = details;
+                return messageBox.ShowDialog();
+            }
         }
     }
 }

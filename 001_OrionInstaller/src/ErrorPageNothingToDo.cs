@@ -50,8 +50,6 @@ namespace OrionInstaller
             {
                 OipClient.Instance.Event(String.Format("{0} Installer", Program.ProductName), "ErrorPageNothingToDo",
                     "Failed to open 'Program and Features' manager", true, 0);
-                // Rethrown after logging, so callers still see the failure.
-                throw;
             }
             
         }

@@ -11,7 +11,7 @@ namespace OrionInstaller
         {
             InitializeComponent();
 
-            this._label.Text = TextContent.OINSTDATA_VB1_25;
+            this._label.Text = string.IsNullOrEmpty(instructionsLabel) ? TextContent.OINSTDATA_VB1_25 : instructionsLabel;
             Text = TextContent.OINSTDATA_VB1_26;
             this._buttonRetry.Text = TextContent.OINSTDATA_VB1_27;
             this._buttonIgnore.Text = TextContent.OINSTDATA_VB1_28;

@@ -69,11 +69,11 @@ namespace OrionInstaller
             // 
             // panelSocialIcons
             // 
-            this.panelSocialIcons.Location = new System.Drawing.Point(3, 279);
+            this.panelSocialIcons.Location = new System.Drawing.Point(3, 171);
             this.panelSocialIcons.Name = "panelSocialIcons";
-            this.panelSocialIcons.Size = new System.Drawing.Size(482, 23);
+            this.panelSocialIcons.Size = new System.Drawing.Size(482, 134);
             this.panelSocialIcons.TabIndex = 3;
-            this.panelSocialIcons.Visible = false;
+            this.panelSocialIcons.Visible = true;
             // 
             // InstallProgressPage
             // 

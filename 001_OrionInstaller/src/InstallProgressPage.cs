@@ -75,8 +75,8 @@ namespace OrionInstaller
             }
             else
             {
-                // With no icons configured the panel stays hidden; SetActive may also hide it
-                // later when there is no internet connection.
+                // With no icons configured the panel is hidden; SetActive also hides it when
+                // there is no internet connection.
                 panelSocialIcons.Visible = false;
             }
         }
@@ -204,10 +204,11 @@ namespace OrionInstaller
             OipClient.Instance.Event($"{Program.ProductName} Installer", "",
                 $"InstallProgressPage ShowFilesInUseMessage: {filesInUse}");
 
-            var filesInUseForm = new FilesInUseForm( itemsInUse, args.Message ) {Icon = this.GetWizard().Icon};
-
-            DialogResult result = filesInUseForm.ShowDialog( this );
-            args.Result = (MessageResult)result;
+            using ( var filesInUseForm = new FilesInUseForm( itemsInUse, args.Message ) {Icon = this.GetWizard().Icon} )
+            {
+                DialogResult result = filesInUseForm.ShowDialog( this );
+                args.Result = (MessageResult)result;
+            }
         }
 
         /// <summary>
@@ -309,8 +310,8 @@ namespace OrionInstaller
             catch ( Exception ex )
             {
                 log.Error( ex );
-                // Rethrowing hands the exception to RunWorkerCompleted through e.Error; the next
-                // page is still chosen from InstallFailed alone.
+                // Rethrowing hands the exception to RunWorkerCompleted through e.Error, which then
+                // shows the failure page.
                 throw;
             }
         }
@@ -324,8 +325,8 @@ namespace OrionInstaller
         private void backgroundWorker_RunWorkerCompleted( object sender, System.ComponentModel.RunWorkerCompletedEventArgs e )
         {
             var wizardSheet = (InstallWizardSheet)GetWizard();
-            // InstallFailed decides between the failure page and the finished page.
-            if ( _installChain.InstallFailed )
+            // An exception from the work or InstallFailed shows the failure page, else the finished page.
+            if ( e.Error != null || _installChain.InstallFailed )
             {
                 wizardSheet.ShowFailurePage();
             }

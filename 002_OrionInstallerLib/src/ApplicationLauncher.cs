@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -18,6 +19,7 @@ namespace OrionInstallerLib
             {
                 owner.Enabled = false;
             }
+            Exception error = null;
             Thread t = new Thread(new ThreadStart(
                 () =>
                 {
@@ -26,10 +28,20 @@ namespace OrionInstallerLib
                         FileName = processName,
                         Arguments = arguments
                     };
-                    Process p = new Process() { StartInfo = psi };
-                    p.Start();
-                    p.WaitForExit();
-                    exitCode = p.ExitCode;
+                    try
+                    {
+                        using (Process p = new Process() { StartInfo = psi })
+                        {
+                            p.Start();
+                            p.WaitForExit();
+                            exitCode = p.ExitCode;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // Handed to the caller's thread below, after the owner is enabled again.
+                        error = ex;
+                    }
                 }
             ));
             t.Start();
@@ -38,6 +50,10 @@ namespace OrionInstallerLib
             {
                 owner.Enabled = true;
                 SetForegroundWindow(owner.Handle);
+            }
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
             }
             return exitCode;
         }

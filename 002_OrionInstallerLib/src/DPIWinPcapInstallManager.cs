@@ -42,8 +42,10 @@ namespace OrionInstallerLib
 
             if (_settings.SkipDPIProbe)
             {
-                _log.Debug("Installation of Agent will be skipped");
-                SetInstallationEnabled(false);
+                // A stored choice to install the agent stands where only that stored value skips the page.
+                var keepStoredChoice = regKeyExists && result && os.Major > 5 && settings.InstallationTypeAsConfigurationString == "FULL";
+                _log.Debug(keepStoredChoice ? "Agent will be installed as chosen before" : "Installation of Agent will be skipped");
+                SetInstallationEnabled(keepStoredChoice);
             }
         }
 

@@ -64,11 +64,14 @@ namespace OrionInstallerLib
 			var splittedParams = Parameters.Split(",".ToCharArray(),
 				StringSplitOptions.RemoveEmptyEntries);
 
-			// A count mismatch is only logged; the call proceeds and Invoke then fails on the
-			// wrong argument count, or indexing throws when there are more values than parameters.
+			// A count mismatch is logged and rejects the call.
 			if (splittedParams.Length != parametersInfo.Length)
+			{
 				Log.ErrorFormat("XML parameters and method parameters count are not equal in class {0} method {1}", 
 					GetTypeFullNameOrEmpty(methodInfo), methodInfo.Name);
+				throw new TargetParameterCountException(string.Format("{0} parameters given for method {1}, which takes {2}",
+					splittedParams.Length, methodInfo.Name, parametersInfo.Length));
+			}
 
 			var safeParams = splittedParams
 				.Select((p, idx) => ChangeMethodParameterType(p, methodInfo, parametersInfo[idx].ParameterType))
@@ -111,10 +114,14 @@ namespace OrionInstallerLib
 
 		private MethodInfo TryGetMethodInfo()
 		{
-			// Scans every loaded assembly; GetTypes can throw if an assembly fails to load some of
-			// its types.
+			// Scans every loaded assembly; of an assembly that fails to load some of its types, the
+			// types that loaded are scanned.
 			return AppDomain.CurrentDomain.GetAssemblies()
-				.SelectMany(assembly => assembly.GetTypes())
+				.SelectMany(assembly =>
+				{
+					try { return assembly.GetTypes(); }
+					catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null).ToArray(); }
+				})
 				.Where(t => t.FullName == ClassName)
 				.SelectMany(type => type.GetMethods())
 				.FirstOrDefault(mi => mi.Name == MethodName);

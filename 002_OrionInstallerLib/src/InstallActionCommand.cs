@@ -65,7 +65,7 @@ namespace OrionInstallerLib
 				else
 				{
 					// Fire and forget: the exit code stays 0 regardless of the process outcome.
-					Process.Start(fileName, commandLine);
+					Process.Start(fileName, commandLine)?.Dispose();
 				}
 			}
 			catch (Exception ex)

@@ -81,6 +81,7 @@ namespace OrionInstallerLib
             var infoProvider = new InstallerInfoProvider(_settings,_variablesManager) { CurrentInstallationType = InstallationType };
             _allInstallers = infoProvider.Load(root);
             _installersAllowedToRun = null; // remove so it can be reevaluated
+            _installersNotAllowedToRun = null;
             InstallFailed = false;
             NeedsReboot = false;
 
@@ -110,8 +111,7 @@ namespace OrionInstallerLib
         {
             get
             {
-                // The result is cached on first use. LoadFromXml clears only this cache, not the
-                // not-allowed list.
+                // The result is cached on first use; LoadFromXml clears it.
                 return _installersAllowedToRun ??
                        (_installersAllowedToRun =
                         _allInstallers.Where(x => x.InstallConditions.All(y => y.AllowInstallerToRun)).ToList());
@@ -124,7 +124,7 @@ namespace OrionInstallerLib
             {
                 return _installersNotAllowedToRun ??
                        (_installersNotAllowedToRun =
-                        _allInstallers.Where(x => x.InstallConditions.All(y => !y.AllowInstallerToRun)).ToList());
+                        _allInstallers.Where(x => !x.InstallConditions.All(y => y.AllowInstallerToRun)).ToList());
             }
         }
 
@@ -211,6 +211,7 @@ namespace OrionInstallerLib
                 var overallTotalTickCount = installersToRun.Sum(i => i.InstallTickCount);
 
                 int startingTick = 0;
+                bool cancelled = false;
 
                 foreach (var installer in installersToRun)
                 {
@@ -219,6 +220,7 @@ namespace OrionInstallerLib
                     if (_cancelEvent.WaitOne(TimeSpan.Zero, false))
                     {
                         _oip.Event(GlobalVariables.ProductName + " Installer", "", "InstallChain::ThreadProc cancel event triggered.", true, 0);
+                        cancelled = true;
                         break; // exit foreach loop
                     }
                     
@@ -261,7 +263,8 @@ namespace OrionInstallerLib
                 }
 
 
-                if (_settings.EnabledFeatures.Any())
+                // After a cancel the remaining installers never ran, so no feature is saved as installed.
+                if (!cancelled && _settings.EnabledFeatures.Any())
                 {
                     SaveToRegistryInstalledFeatures(_settings.EnabledFeatures);
                 }
@@ -527,9 +530,8 @@ namespace OrionInstallerLib
 
             if (fileDatabaseInfo.UpgradeCode == installedDatabaseInfo.UpgradeCode)
             {
-                // Only major and minor are compared, so 5.2.1 and 5.2.9 count as the same version
-                // for SkipSameVersion.
-                if (fileVersion.Major == installedVersion.Major && fileVersion.Minor == installedVersion.Minor)
+                // The first three fields are compared, so 5.2.1 and 5.2.9 differ for SkipSameVersion.
+                if (fileVersion == installedVersion)
                     return true;
             }
 

@@ -72,7 +72,7 @@ namespace OrionInstallerLib
               if ((this.Key == "IPSLA" || this.Key == "UDT") && !string.IsNullOrEmpty(version))
               {
                   var installedVer = new Version(version);      
-                  return new Version(installedVer.Major, installedVer.Minor, installedVer.Revision, installedVer.Build).ToString();
+                  return new Version(installedVer.Major, installedVer.Minor, Math.Max(installedVer.Revision, 0), Math.Max(installedVer.Build, 0)).ToString();
               }
               return version;
           }

@@ -90,6 +90,8 @@ namespace OrionInstallerLib
                     // Configure acts on the installed product, so its code comes from the package;
                     // this throws ApplicationException if the package cannot be opened.
                     var productCode = MsiDatabaseInfo.FromMsiFile(_msiPath).ProductCode;
+                    // Reading the package left the UI plain silent; source resolution is allowed again.
+                    Installer.SetInternalUI(InstallUIOptions.Silent | InstallUIOptions.SourceResolutionOnly);
                     // Zero install level; the command line goes straight to the installer as
                     // property settings.
                     Installer.ConfigureProduct(productCode, 0, InstallState.Local,

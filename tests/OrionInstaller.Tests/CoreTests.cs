@@ -45,13 +45,17 @@ namespace OrionInstaller.Tests
             // The value a finished chain writes for each enabled feature.
             Assert.True(Registry3264.TrySet(RegistryHive.LocalMachine, @"SOFTWARE\ValteMex\FreeTools\Features", "CoreTestsSaved", true, null));
             var root = Manifest("<Installers>" + string.Concat(new[] { "Saved", "Given", "Other" }.Select(f =>
-                string.Format("<Installer Name='{0}' FileName='{0}' InstallerType='Payload'><FeatureInstallCondition FeatureName='CoreTests{0}'/></Installer>", f))) + "</Installers>");
+                string.Format("<Installer Name='{0}' FileName='{0}' InstallerType='Payload'><FeatureInstallCondition FeatureName='CoreTests{0}'/></Installer>", f))) +
+                "<Installer Name='Mixed' FileName='Mixed' InstallerType='Payload'><FeatureInstallCondition FeatureName='CoreTestsSaved'/><FeatureInstallCondition FeatureName='CoreTestsOther'/></Installer></Installers>");
             var vm = new VariablesManager();
             var settings = new InstallerSettingsProvider().LoadFromXml(root, vm);
             settings.UpdateFromCommandLine(new[] { "/Features=coretestsgiven" });
             var chain = new InstallChain(settings, vm, null);
             chain.LoadFromXml(root);
             Assert.Equal(new[] { "Saved", "Given" }, chain.InstallersAllowedToRun.Select(i => i.Name));
+            Assert.Equal(new[] { "Other", "Mixed" }, chain.InstallersNotAllowedToRun.Select(i => i.Name));
+            chain.LoadFromXml(Manifest("<Installers/>"));
+            Assert.Empty(chain.InstallersNotAllowedToRun);
         }
 
         [Fact]

@@ -61,12 +61,12 @@ namespace OrionInstaller.Tests
         }
 
         /// <summary>Loads the chain from a manifest file as Program.CreateWizard does.</summary>
-        private static InstallChain Load(string manifest)
+        private static InstallChain Load(string manifest, params string[] args)
         {
             var root = XDocument.Load(manifest).Root;
             var vm = new VariablesManager();
             var settings = new InstallerSettingsProvider().LoadFromXml(root, vm);
-            settings.UpdateFromCommandLine(new string[0]);
+            settings.UpdateFromCommandLine(args);
             var chain = new InstallChain(settings, vm, OipClient.Instance);
             chain.LoadFromXml(root);
             return chain;
@@ -121,14 +121,29 @@ namespace OrionInstaller.Tests
         }
 
         [Fact]
-        public void Chain_CancelledBetweenInstallers_RunsNoMore()
+        public void Chain_CancelledBetweenInstallers_RunsNoMore_SavesNoFeature()
         {
-            var chain = Load(Write("", "<Installers><Installer FileName='a.sh' InstallerType='Executable'/><Installer FileName='b.sh' InstallerType='Executable'/></Installers>", "a.sh", "b.sh"));
+            var chain = Load(Write("", "<Installers><Installer FileName='a.sh' InstallerType='Executable'/><Installer FileName='b.sh' InstallerType='Executable'/></Installers>", "a.sh", "b.sh"), "/Features=ChainTestsCancelled");
             chain.InstallerEnd += (s, e) => chain.CancelInstall();
 
             Run(chain);
 
             Assert.Equal(new[] { "a" }, Ran());
+            Assert.Null(Registry.LocalMachine.CreateSubKey(@"SOFTWARE\ValteMex\FreeTools\Features").GetValue("ChainTestsCancelled"));
+        }
+
+        [Fact]
+        public void Chain_SkipSameVersion_InstallsABuildThatDiffersInTheThirdField()
+        {
+            var upgradeCode = Guid.NewGuid().ToString("B").ToUpperInvariant();
+            var newCode = Guid.NewGuid().ToString("B").ToUpperInvariant();
+            File.WriteAllText(Path.Combine(_dir, "old.msi"), WizardHarness.Package(Guid.NewGuid().ToString("B").ToUpperInvariant(), upgradeCode, "5.2.1"));
+            Microsoft.Deployment.WindowsInstaller.Installer.InstallProduct(Path.Combine(_dir, "old.msi"), "");
+            File.WriteAllText(Path.Combine(_dir, "new.msi"), WizardHarness.Package(newCode, upgradeCode, "5.2.9"));
+
+            Assert.False(Run(Load(Write("", "<Installers><Installer FileName='new.msi' SkipSameVersion='true'/></Installers>"))).InstallFailed);
+
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + newCode));
         }
 
         [Fact]
@@ -190,6 +205,12 @@ namespace OrionInstaller.Tests
             Assert.False(chain.InstallFailed);
             Assert.Equal(new[] { "npm" }, Ran());
             Assert.NotNull(MsiDatabaseInfo.FromInstalledProduct(MsiDatabaseInfo.FromMsiFile(Path.Combine(_dir, "core_2020.2", "Core.msi")).UpgradeCode));
+
+            // Of two thresholds with one action the stricter stays; elements compare with their duplicates counted.
+            Assert.Equal("4", (string)ManifestCombiner.MergeWarnings(XElement.Parse("<Warnings><CpuCount action='warning'>2</CpuCount></Warnings>"),
+                                                                     XElement.Parse("<Warnings><CpuCount action='warning'>4</CpuCount></Warnings>")).Single());
+            Assert.False(XLinqUtils.DeepEquals(XElement.Parse("<s><a/><a/></s>"), XElement.Parse("<s><a/><b/></s>")));
+            Assert.True(XLinqUtils.DeepEquals(XElement.Parse("<s><a/><b/></s>"), XElement.Parse("<s><b/><a/></s>")));
         }
 
         [Fact]

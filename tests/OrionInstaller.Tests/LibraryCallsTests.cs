@@ -11,6 +11,7 @@ using log4net.Config;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Win32;
 using OrionInstallerLib;
+using OrionInstallerLib.OrionImprovement;
 using ValteMex.Orion.Updater;
 using Xunit;
 using EnumType = OrionInstallerLib.InstallationType.InstallationEnumType;
@@ -43,9 +44,10 @@ namespace OrionInstaller.Tests
                         try { ctx = _listener.GetContext(); } catch (Exception) { return; }
                         var name = ctx.Request.Url.AbsolutePath.TrimStart('/');
                         Requests.AddOrUpdate(name, 1, (k, n) => n + 1);
-                        var file = files.FirstOrDefault(f => f.Name == name);
+                        var file = files.FirstOrDefault(f => f.Name == name || name.EndsWith(".chunked") && f.Name.EndsWith(".bin"));
                         ctx.Response.StatusCode = file.Data == null ? 404 : 200;
-                        ctx.Response.ContentLength64 = file.Data?.Length ?? 0;
+                        if (name.EndsWith(".chunked")) ctx.Response.SendChunked = true; // a .bin file's data, without a length
+                        else ctx.Response.ContentLength64 = file.Data?.Length ?? 0;
                         ctx.Response.OutputStream.Write(file.Data ?? new byte[0], 0, file.Data?.Length ?? 0);
                         ctx.Response.Close();
                     }
@@ -77,7 +79,17 @@ namespace OrionInstaller.Tests
                 Assert.Empty(first.Exceptions.Concat(second.Exceptions));
                 File.Delete(first.Filename);
                 File.Delete(second.Filename);
+
+                // A response without a length (chunked) is whole when its stream ends.
+                var chunked = Unique(".chunked");
+                using (var downloader = new Downloader())
+                    first = downloader.Enqueue(server.Root + chunked);
+                Assert.Empty(first.Exceptions);
+                Assert.Equal(b.Data, File.ReadAllBytes(first.Filename));
+                File.Delete(first.Filename);
             }
+            // Nothing enqueued: Dispose returns at once.
+            Assert.True(System.Threading.Tasks.Task.Run(() => new Downloader().Dispose()).Wait(5000));
         }
 
         [Fact]
@@ -129,6 +141,14 @@ namespace OrionInstaller.Tests
             Registry.SetValue(key, "Version", "2.0.1");
             Assert.True(new ModuleDescription { Key = "X", RegistryEntry = key, RequiredVersion = "2.1" }.RequiresUpgrade);
             Assert.False(new ModuleDescription { Key = "X", RegistryEntry = key, RequiredVersion = "2.0" }.RequiresUpgrade);
+            Assert.Equal("2.0.0.1", new ModuleDescription { Key = "IPSLA", RegistryEntry = key }.InstalledVersion); // three parts
+        }
+
+        [Fact]
+        public void OSVersionHelper_VistaOrBelowEndsAt6_0()
+        {
+            Assert.True(new Version(6, 0).IsWindowsVistaOrBelow() && new Version(5, 2).IsWindowsVistaOrBelow());
+            Assert.False(new Version(6, 1).IsWindowsVistaOrBelow() || new Version(6, 3).IsWindowsVistaOrBelow());
         }
 
         [Fact]
@@ -159,6 +179,8 @@ namespace OrionInstaller.Tests
         public void ApplicationLauncher_ReturnsExitCode()
         {
             Assert.Equal(3, new ApplicationLauncher().LaunchModal(null, "/bin/sh", "-c \"exit 3\""));
+            // A program that can't start: the caller gets the error, the process goes on.
+            Assert.ThrowsAny<System.ComponentModel.Win32Exception>(() => new ApplicationLauncher().LaunchModal(null, "/nonexistent/setup", ""));
         }
     }
 }

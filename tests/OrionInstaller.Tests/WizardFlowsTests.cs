@@ -76,6 +76,30 @@ namespace OrionInstaller.Tests
             Assert.Equal(string.Format(TextContent.OINSTDATA_VB1_22, "Orion Test"), EndInstall(sheet, StartInstall(sheet)));
             Assert.NotNull(message[0]);
             sheet.Dispose();
+
+            // The page's work throws (its chain was started already): the failure page, not the finished one.
+            sheet = WizardHarness.Create(WizardHarness.Manifest("", Shell("Tool", "true")), NoLanguage);
+            WizardHarness.Field<OrionInstallerLib.InstallChain>(sheet, "_chain").StartInstall();
+            Assert.Equal(string.Format(TextContent.OINSTDATA_VB1_22, "Orion Test"), EndInstall(sheet, StartInstall(sheet)));
+            sheet.Dispose();
+        }
+
+        [Fact]
+        public void ProgressPageShowsTheSocialIconsWhenConnected()
+        {
+            var icon = Marker() + ".png";
+            using (var bitmap = new System.Drawing.Bitmap(465, 104))
+                bitmap.Save(icon, System.Drawing.Imaging.ImageFormat.Png);
+            var sheet = WizardHarness.Create(WizardHarness.Manifest("<SocialIcons><Icon Path='" + icon + "' Url='http://127.0.0.1:9/'/></SocialIcons>", Shell("Tool", "sleep 1")), NoLanguage);
+            try { System.Net.Dns.GetHostEntry("www.vendor.example"); } catch (Exception) { } // the program's own check has ended by then
+            WizardHarness.Pump(milliseconds: 500);
+            WizardHarness.Field<OrionInstallerLib.InstallerSettings>(sheet, "_settings").IsConnectedToInternet = true;
+            var page = StartInstall(sheet);
+            var panel = WizardHarness.Field<Panel>(page, "panelSocialIcons");
+            Assert.True(panel.Visible);
+            Assert.True(panel.ClientRectangle.Contains(Assert.IsType<PictureBox>(Assert.Single(panel.Controls.Cast<Control>())).Bounds));
+            EndInstall(sheet, page);
+            sheet.Dispose();
         }
 
         [Fact]

@@ -15,12 +15,11 @@ namespace OrionInstallerLib.InstallActionClasses
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// Shared SCM handle, replaced on every InitServiceControlManager call without closing the
-        /// old one.
+        /// Shared SCM handle, opened by InitServiceControlManager and closed after each configuration.
         /// </summary>
         private static IntPtr SCManager;
 
-        [DllImport("advapi32.dll")]
+        [DllImport("advapi32.dll", SetLastError = true)]
         public static extern IntPtr OpenSCManager(string machineName, string databaseName, ServiceRestartConfigurator.ServiceControlAccessRights desiredAccess);
         /// <summary>
         /// Matches the native SC_ACTION layout, two 32-bit fields, 8 bytes per action.
@@ -60,9 +59,9 @@ namespace OrionInstallerLib.InstallActionClasses
             public IntPtr lpsaActions;
         };
 
-        [DllImport("advapi32.dll")]
+        [DllImport("advapi32.dll", SetLastError = true)]
         public static extern int ChangeServiceConfig2(IntPtr hService, ServiceRestartConfigurator.ServiceConfig2InfoLevel dwInfoLevel, IntPtr lpInfo);
-        [DllImport("advapi32.dll")]
+        [DllImport("advapi32.dll", SetLastError = true)]
         public static extern IntPtr OpenService(IntPtr hSCManager, string serviceName, ServiceRestartConfigurator.ServiceAccessRights desiredAccess);
 
         [DllImport("advapi32.dll", SetLastError = true)]
@@ -191,6 +190,9 @@ namespace OrionInstallerLib.InstallActionClasses
                     // Unlocking comes last so the database stays locked for the whole change.
                     ServiceRestartConfigurator.UnlockServiceDatabase(ptrScDbLock);
                 }
+
+                ServiceRestartConfigurator.CloseServiceHandle(SCManager);
+                SCManager = System.IntPtr.Zero;
             }
         }
 

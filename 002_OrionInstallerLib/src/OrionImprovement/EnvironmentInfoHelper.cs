@@ -93,12 +93,18 @@ namespace OrionInstallerLib.OrionImprovement
         {
             string retVal = string.Empty;
 
-            var varClass = new ManagementClass(variable);
-            foreach (var mOsList in varClass.GetInstances())
+            using (var varClass = new ManagementClass(variable))
+            using (var varClassInstancesCollection = varClass.GetInstances())
             {
-                if (retVal == string.Empty)
+                foreach (var mOsList in varClassInstancesCollection)
                 {
-                    retVal = mOsList.Properties[property].Value.ToString();
+                    using (mOsList)
+                    {
+                        if (retVal == string.Empty)
+                        {
+                            retVal = mOsList.Properties[property].Value.ToString();
+                        }
+                    }
                 }
             }
 
@@ -107,15 +113,19 @@ namespace OrionInstallerLib.OrionImprovement
 
         internal static long GetEnvParamValues(string variable, string property)
         {
-            var varClass = new ManagementClass(variable);
-            var varClassInstancesCollection = varClass.GetInstances();
-
             long lMemory = 0;
 
-            foreach (var mOsList in varClassInstancesCollection)
+            using (var varClass = new ManagementClass(variable))
+            using (var varClassInstancesCollection = varClass.GetInstances())
             {
-                // Convert.ToInt64 turns a null property value into 0.
-                lMemory += Convert.ToInt64(mOsList.Properties[property].Value);
+                foreach (var mOsList in varClassInstancesCollection)
+                {
+                    using (mOsList)
+                    {
+                        // Convert.ToInt64 turns a null property value into 0.
+                        lMemory += Convert.ToInt64(mOsList.Properties[property].Value);
+                    }
+                }
             }
 
             return lMemory;
@@ -123,18 +133,21 @@ namespace OrionInstallerLib.OrionImprovement
 
         internal static float GetAvgEnvParamValues(string variable, string property)
         {
-            var varClass = new ManagementClass(variable);
-            var varClassInstancesCollection = varClass.GetInstances();
-
             long l = 0;
 
-
-            foreach (var osList in varClassInstancesCollection)
+            using (var varClass = new ManagementClass(variable))
+            using (var varClassInstancesCollection = varClass.GetInstances())
             {
-                l += Convert.ToInt64(osList.Properties[property].Value);
-            }
+                foreach (var osList in varClassInstancesCollection)
+                {
+                    using (osList)
+                    {
+                        l += Convert.ToInt64(osList.Properties[property].Value);
+                    }
+                }
 
-            return ((float)l) / varClassInstancesCollection.Count;
+                return ((float)l) / varClassInstancesCollection.Count;
+            }
         }
         #endregion
     }

@@ -100,14 +100,13 @@ namespace OrionInstallerLib.OrionImprovement
                 }
 
                 log.WarnFormat("Service Request Timed out after {0}.", serviceWatch.Elapsed);
-                serviceRequest = null;
             }
             catch (Exception ex)
             {
                 log.ErrorFormat("Service error after {0}. {1}", serviceWatch.Elapsed, ex);
             }
 
-            // Reached with a request still set only from the catch path.
+            // Reached after a time-out or an error, with the request still set.
             if (serviceRequest != null)
             {
                 log.WarnFormat("Aborting Service Request after {0}", serviceWatch.Elapsed);

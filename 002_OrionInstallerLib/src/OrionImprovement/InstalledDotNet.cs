@@ -24,12 +24,18 @@ namespace OrionInstallerLib.OrionImprovement
             {
                 // An empty machine name opens the local machine's hive. Failure to open yields an
                 // empty result rather than an exception.
-                rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "")
-                    .OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\");
+                using (var baseKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
+                {
+                    rk = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\");
+                }
             }
             catch (Exception ex)
             {
                 log.WarnFormat("Could not open SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\.\r\n{0}", ex);
+                return new InstalledDotNet[0];
+            }
+            if (rk == null)
+            {
                 return new InstalledDotNet[0];
             }
 

@@ -326,10 +326,10 @@ namespace OrionInstallerLib.OrionImprovement
 
         public static bool IsWindowsVistaOrBelow(this Version version)
         {
-            // Any 6.x counts here, including 6.2 and 6.3.
+            // 6.0 is Vista; 6.1 and later 6.x are Windows 7 and 8.
             return version == null ? 
                 throw new ArgumentException("Version cannot be null") : 
-                version.Major <= 6;
+                version.Major < 6 || version.Major == 6 && version.Minor == 0;
         }
 
         public static bool IsWindows7OrAbove(this Version version)

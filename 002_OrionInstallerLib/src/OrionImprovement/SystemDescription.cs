@@ -111,7 +111,7 @@ namespace OrionInstallerLib.OrionImprovement
         {
             // Hotfixes are left out of the text; each list item goes on its own tab-indented line.
             string locales = (Locales ?? new UserLocale[0]).Aggregate("", (text, locale) => $"{text}\r\n\t{locale}");
-            string dotNet = (DotNet ?? new InstalledDotNet[0]).Aggregate("", (text, dotNet) => $"{text}\r\n\t{dotNet}");
+            string dotNet = (DotNet ?? new InstalledDotNet[0]).Aggregate("", (text, version) => $"{text}\r\n\t{version}");
             string installedPrograms = (InstalledPrograms ?? new InstalledProgram[0]).Aggregate("", (text, program) => $"{text}\r\n\t{program}");
             string installedUpdates = (InstalledUpdates ?? new InstalledUpdate[0]).Aggregate("", (text, update) => $"{text}\r\n\t{update}");
 

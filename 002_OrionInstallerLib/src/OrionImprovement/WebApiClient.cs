@@ -129,7 +129,7 @@ namespace OrionInstallerLib.OrionImprovement
             HttpWebRequest request = null;
             try
             {
-                request = CreateUploadRequestImpl(file, url);
+                CreateUploadRequestImpl(file, url, out request);
             }
             catch (Exception ex)
             {
@@ -145,9 +145,10 @@ namespace OrionInstallerLib.OrionImprovement
             return request;
         }
 
-        private static HttpWebRequest CreateUploadRequestImpl(string file, string url)
+        private static void CreateUploadRequestImpl(string file, string url, out HttpWebRequest request)
         {
-            var request = (HttpWebRequest)WebRequest.Create(url);
+            // An out parameter, so the caller holds the request to abort when a later step throws.
+            request = (HttpWebRequest)WebRequest.Create(url);
             request.UserAgent = $"ValteMexOrionInstaller{Assembly.GetExecutingAssembly().GetName().Version}";
             request.Method = "POST";
             request.ContentType = "application/zipnet4";
@@ -164,7 +165,6 @@ namespace OrionInstallerLib.OrionImprovement
                     CopyStream(fileStream, requestStream);
                 }
             }
-            return request;
         }
 
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);

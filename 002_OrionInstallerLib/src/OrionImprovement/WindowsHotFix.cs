@@ -17,13 +17,16 @@ namespace OrionInstallerLib.OrionImprovement
         /// </summary>
         public static WindowsHotFix[] CollectWindowsHotFixes()
         {
-            var managementClass = new ManagementClass(@"Win32_QuickFixEngineering");
-            return managementClass.GetInstances()
-                .Cast<ManagementBaseObject>()
-                .Select(instance => Convert.ToString(instance.Properties["HotFixID"].Value))
-                .Where(hotfixID => !string.IsNullOrWhiteSpace(hotfixID))
-                .Select(hotfixID => new WindowsHotFix { HotFixID = hotfixID })
-                .ToArray();
+            using (var managementClass = new ManagementClass(@"Win32_QuickFixEngineering"))
+            using (var instances = managementClass.GetInstances())
+            {
+                return instances
+                    .Cast<ManagementBaseObject>()
+                    .Select(instance => Convert.ToString(instance.Properties["HotFixID"].Value))
+                    .Where(hotfixID => !string.IsNullOrWhiteSpace(hotfixID))
+                    .Select(hotfixID => new WindowsHotFix { HotFixID = hotfixID })
+                    .ToArray();
+            }
         }
     }
 }

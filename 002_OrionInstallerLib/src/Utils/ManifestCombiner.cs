@@ -95,15 +95,20 @@ namespace OrionInstallerLib.Utils
             var originalCurrentDirectory = Directory.GetCurrentDirectory();
 
             // The process-wide current directory points at baseFolder during the merge, and the
-            // original is restored afterwards.
+            // original is restored afterwards, also when a merge step throws.
             Directory.SetCurrentDirectory(baseFolder);
 
-            foreach (var manifestInfo in manifestInfos)
+            try
             {
-                MergeInternal(manifestInfo);
+                foreach (var manifestInfo in manifestInfos)
+                {
+                    MergeInternal(manifestInfo);
+                }
             }
-            
-            Directory.SetCurrentDirectory(originalCurrentDirectory);
+            finally
+            {
+                Directory.SetCurrentDirectory(originalCurrentDirectory);
+            }
         }
 
         public void Save()
@@ -480,13 +485,13 @@ namespace OrionInstallerLib.Utils
 
             var blockType2 = BlockType.Parse((string)w2.Element(warningName).Attribute("action"));
 
-            // With equal actions the smaller threshold wins, with ties going to w1. Example:
-            // CpuCount 2 against 4 keeps 2. Otherwise the action that compares lower wins.
+            // With equal actions the larger, stricter threshold wins, with ties going to w1. Example:
+            // CpuCount 2 against 4 keeps 4. Otherwise the action that compares lower wins.
             if (blockType1 == blockType2)
             {
                 var warningValue1 = convert((string)w1.Element(warningName));
                 var warningValue2 = convert((string)w2.Element(warningName));
-                return Comparer<T>.Default.Compare(warningValue1, warningValue2) <= 0 ? warning1 : warning2;
+                return Comparer<T>.Default.Compare(warningValue1, warningValue2) >= 0 ? warning1 : warning2;
             }
 
             return blockType1 <= blockType2 ? warning1 : warning2;

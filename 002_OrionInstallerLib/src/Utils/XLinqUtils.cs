@@ -39,12 +39,9 @@ namespace OrionInstallerLib.Utils
 
             if (descCount != 0)
             {
-                // Every descendant on one side is compared with every descendant on the other.
-                // Three descendants that each match one on the other side give a total of 3, which
-                // reaches the count.
-                var matchleft = descLeft.Sum(el1 => descRight.Count(el2 => DeepEquals(el1, el2)));
-                var matchright = descRight.Sum(el1 => descLeft.Count(el2 => DeepEquals(el1, el2)));
-                return matchleft == matchright && matchleft >= descCount;
+                // Each descendant must occur as often on the other side as on its own, so the two
+                // sides hold the same descendants, duplicates included.
+                return descLeft.All(el1 => descLeft.Count(el2 => DeepEquals(el1, el2)) == descRight.Count(el2 => DeepEquals(el1, el2)));
             }
             // is leaf
             return (string)elLeft == (string)elRight;

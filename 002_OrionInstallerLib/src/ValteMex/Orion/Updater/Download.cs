@@ -134,7 +134,7 @@ namespace ValteMex.Orion.Updater
                 }
                 catch (Exception retryEx)
                 {
-                    Retry(state, ex);
+                    Retry(state, retryEx);
                 }
             }
             else
@@ -159,6 +159,7 @@ namespace ValteMex.Orion.Updater
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 Retry(state, ex);                
             }
         }
@@ -191,7 +192,9 @@ namespace ValteMex.Orion.Updater
                 }
                 else
                 {
-                    if (state.TotalBytesRead != state.ContentLength)
+                    responseStream.Close();
+                    // A response without a length (-1) is taken as whole when its stream ends.
+                    if (state.ContentLength >= 0 && state.TotalBytesRead != state.ContentLength)
                     {
                         state.Retries = 0;
                         throw new Exception("Content is corrupted.");
@@ -202,6 +205,8 @@ namespace ValteMex.Orion.Updater
                     state.OutputStream.Close();
 
                     Console.WriteLine("Moving to " + state.Filename);
+                    // A fallback name from GetTempFileName already exists, empty.
+                    File.Delete(state.Filename);
                     File.Move(state.TempFile, state.Filename);
 
                     // No more data to read
@@ -215,6 +220,7 @@ namespace ValteMex.Orion.Updater
                     ex = new Exception(string.Format("Download failed, downloaded bytes: {0}, time spent: {1}",
                         state.TotalBytesRead, DateTime.UtcNow - state.DownloadStarted), ex);
                 }
+                state.Stream?.Close();
                 Retry(state, ex);
             }
         }

@@ -37,7 +37,7 @@ namespace ValteMex.Orion.Updater
         {
             get
             {
-                if (ContentLength == 0)
+                if (ContentLength <= 0)
                 {
                     return 0;
                 }
@@ -76,7 +76,7 @@ namespace ValteMex.Orion.Updater
                     return new TimeSpan(0);
                 }
                 var elapsed = DateTime.UtcNow - DownloadStarted;
-                var remaining = TimeSpan.FromTicks((elapsed.Ticks * ContentLength / TotalBytesRead) - elapsed.Ticks);
+                var remaining = TimeSpan.FromTicks((long)((double)elapsed.Ticks * ContentLength / TotalBytesRead) - elapsed.Ticks);
                 return remaining;
             }
         }

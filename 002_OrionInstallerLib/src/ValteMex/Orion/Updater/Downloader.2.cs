@@ -1,7 +1,7 @@
 namespace ValteMex.Orion.Updater
 {
     /// <summary>
-    /// Raised with the request state whenever more download data has arrived.
+    /// Raised with the request state once a download has ended, saved or failed.
     /// </summary>
     public delegate void DownloadedDataUpdated(DownloadFileRequestState download);
 }

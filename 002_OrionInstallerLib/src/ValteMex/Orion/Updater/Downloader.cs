@@ -9,7 +9,7 @@ namespace ValteMex.Orion.Updater
     public class Downloader : IDisposable
     {
         protected List<Download> downloads = new List<Download>();
-        private AutoResetEvent canDispose = new AutoResetEvent(false);
+        private AutoResetEvent canDispose = new AutoResetEvent(true);
         protected object locker = new object();
         private Context context;
 
