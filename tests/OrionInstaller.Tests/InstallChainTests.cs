@@ -173,13 +173,22 @@ namespace OrionInstaller.Tests
             var chain = Load(Write("", @"<PostInstallerActions>
                 <Command FileName='/bin/echo' CommandLine='{dir}' WaitForCompletion='false' Order='3'/>
                 <Command FileName='{dir}/post.sh' Order='2'/>
+                <Class ClassName='ChainTestsLoaded' MethodName='Run' Order='4'/>
                 <Class ClassName='OrionInstallerLib.InstallActionClasses.InstallActionRemoveHotFix' MethodName='RemoveHotFix' Parameters='^ChainTests fix$' Order='2'/>
                 <Registry Action='AddOrUpdate' Branch='HKEY_LOCAL_MACHINE\" + uninstall + @"' Name='DisplayName' Type='REG_SZ' Data='ChainTests fix'/>
                 <Registry Action='AddOrUpdate' Branch='HKEY_LOCAL_MACHINE\SOFTWARE\ValteMex\ChainTests' Name='Count' Type='REG_DWORD' Data='7'/></PostInstallerActions>", "post.sh"));
 
+            // The last Class action's class is in an assembly with a type that fails to load (its base class's assembly is gone).
+            var compiler = new Microsoft.CSharp.CSharpCodeProvider();
+            compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters { OutputAssembly = Path.Combine(_dir, "ChainTestsBase.dll") }, "public class ChainTestsBase {}");
+            compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters(new[] { Path.Combine(_dir, "ChainTestsBase.dll") }) { OutputAssembly = Path.Combine(_dir, "ChainTestsDerived.dll") },
+                                               "public class ChainTestsDerived : ChainTestsBase {} public class ChainTestsLoaded { public void Run() { System.IO.File.AppendAllText(@\"" + _dir + "/ran.txt\", \"loaded\\n\"); } }");
+            File.Delete(Path.Combine(_dir, "ChainTestsBase.dll"));
+            System.Reflection.Assembly.Load(File.ReadAllBytes(Path.Combine(_dir, "ChainTestsDerived.dll")));
+
             chain.ProcessPostInstallerActions(false, true, _dir, new string[0]);
 
-            Assert.Equal(new[] { "post" }, Ran());
+            Assert.Equal(new[] { "post", "loaded" }, Ran());
             int count;
             Assert.True(Registry3264.TryGet(RegistryHive.LocalMachine, @"SOFTWARE\ValteMex\ChainTests", "Count", out count) && count == 7);
             Assert.Null(Registry.LocalMachine.OpenSubKey(uninstall));
