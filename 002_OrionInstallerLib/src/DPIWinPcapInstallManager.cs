@@ -37,15 +37,21 @@ namespace OrionInstallerLib
                 out result);
 
             var os = Environment.OSVersion.Version;
-            if ((os.Major <= 5 || settings.InstallationTypeAsConfigurationString != "FULL") || regKeyExists)
+            var unsupported = os.Major <= 5 || settings.InstallationTypeAsConfigurationString != "FULL";
+            if (unsupported || regKeyExists)
                 settings.SkipDPIProbe = true;
 
-            if (_settings.SkipDPIProbe)
+            if (_settings.SkipDPIProbe && regKeyExists)
             {
-                // A stored choice to install the agent stands where only that stored value skips the page.
-                var keepStoredChoice = regKeyExists && result && os.Major > 5 && settings.InstallationTypeAsConfigurationString == "FULL";
-                _log.Debug(keepStoredChoice ? "Agent will be installed as chosen before" : "Installation of Agent will be skipped");
-                SetInstallationEnabled(keepStoredChoice);
+                // The stored choice stands and stays stored; the agent installs where this run allows it.
+                _log.DebugFormat("Stored choice to install the Agent: {0}", result);
+                if (_agentInstallerInfo != null)
+                    _agentInstallerInfo.Enabled = new InstallationEnabled(result && !unsupported);
+            }
+            else if (_settings.SkipDPIProbe)
+            {
+                _log.Debug("Installation of Agent will be skipped");
+                SetInstallationEnabled(false);
             }
         }
 

@@ -687,7 +687,17 @@ namespace OrionInstallerLib
                         if ((!rebootAtEnd || command.WaitForCompletion) && !skipActions.Contains(command.ActionName))
                         {
                             OrionImprovement.OipClient.Instance.Event(GlobalVariables.ProductName + " Installer", "ProcessPostInstallActions", command.ActionName, true, 0);
-                            var exitCode = command.Execute();
+                            int exitCode;
+                            try
+                            {
+                                exitCode = command.Execute();
+                            }
+                            catch (Exception ex)
+                            {
+                                // A command that can't be started fails like one with a non-zero exit code.
+                                _log.Error(ex);
+                                exitCode = -1;
+                            }
                             if (exitCode != 0)
                             {
                                 // A failed post-install command is only logged. The remaining

@@ -135,8 +135,8 @@ namespace OrionInstallerLib
         public string[] SkipActions { get; private set; } = new string[0];
 
         /// <summary>
-        /// Features installed by earlier chains and those given with /Features; a chain saves
-        /// them when it ends.
+        /// Features installed by earlier chains and those given with /Features; a chain that is not
+        /// cancelled saves them when it ends.
         /// </summary>
         public string[] EnabledFeatures { get; private set; } = new string[0];
 

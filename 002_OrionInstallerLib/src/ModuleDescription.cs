@@ -216,12 +216,12 @@ namespace OrionInstallerLib
                       else if (sRMver.Minor == 3 && sRMver.Revision == 0)
                           return "6.3.0";
                   }
-                  return string.Format("{0}.{1}.{2}", sRMver.Major, sRMver.Minor, sRMver.Revision);
+                  return string.Format("{0}.{1}.{2}", sRMver.Major, sRMver.Minor, Math.Max(sRMver.Revision, 0));
               }
               else if (Key == "SEUM" && IsInstalled)
               {
                   var sEUMver = new Version(InstalledVersion);
-                  return string.Format("{0}.{1}.{2}", sEUMver.Major, sEUMver.Minor, sEUMver.Revision);
+                  return string.Format("{0}.{1}.{2}", sEUMver.Major, sEUMver.Minor, Math.Max(sEUMver.Revision, 0));
               }
               else if (Key == "EOC" && IsInstalled)
               {
@@ -252,7 +252,7 @@ namespace OrionInstallerLib
               else if (Key == "APM" && IsInstalled)
               {
                   var aPMVer = new Version(InstalledVersion);
-                  var aPMDisplayVer = string.Format("{0}.{1}.{2}", aPMVer.Major, aPMVer.Minor, aPMVer.Revision);
+                  var aPMDisplayVer = string.Format("{0}.{1}.{2}", aPMVer.Major, aPMVer.Minor, Math.Max(aPMVer.Revision, 0));
                   // Any 5.2 build above 2000 is shown as 5.2.1 regardless of its revision.
                   if (aPMVer.Major == 5 && aPMVer.Minor == 2 && aPMVer.Build > 2000)
                       return "5.2.1";
@@ -312,7 +312,7 @@ namespace OrionInstallerLib
                   {
                       // For 2.0 the third part is Revision, while 2.1 and later use Build via
                       // ToString(3).
-                      if (pMVer.Minor == 0) return string.Format("{0}.{1}.{2}", pMVer.Major, pMVer.Minor, pMVer.Revision);
+                      if (pMVer.Minor == 0) return string.Format("{0}.{1}.{2}", pMVer.Major, pMVer.Minor, Math.Max(pMVer.Revision, 0));
                       if (pMVer.Minor == 1) return pMVer.ToString(3);
                   }
                   // ToString(3) throws if the installed version has only two parts.

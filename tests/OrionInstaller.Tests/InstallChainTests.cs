@@ -173,10 +173,11 @@ namespace OrionInstaller.Tests
             var chain = Load(Write("", @"<PostInstallerActions>
                 <Command FileName='/bin/echo' CommandLine='{dir}' WaitForCompletion='false' Order='3'/>
                 <Command FileName='{dir}/post.sh' Order='2'/>
+                <Command FileName='{dir}/data.txt' Order='1'/>
                 <Class ClassName='ChainTestsLoaded' MethodName='Run' Order='4'/>
                 <Class ClassName='OrionInstallerLib.InstallActionClasses.InstallActionRemoveHotFix' MethodName='RemoveHotFix' Parameters='^ChainTests fix$' Order='2'/>
                 <Registry Action='AddOrUpdate' Branch='HKEY_LOCAL_MACHINE\" + uninstall + @"' Name='DisplayName' Type='REG_SZ' Data='ChainTests fix'/>
-                <Registry Action='AddOrUpdate' Branch='HKEY_LOCAL_MACHINE\SOFTWARE\ValteMex\ChainTests' Name='Count' Type='REG_DWORD' Data='7'/></PostInstallerActions>", "post.sh"));
+                <Registry Action='AddOrUpdate' Branch='HKEY_LOCAL_MACHINE\SOFTWARE\ValteMex\ChainTests' Name='Count' Type='REG_DWORD' Data='7'/></PostInstallerActions>", "post.sh", "data.txt")); // data.txt can't be started
 
             // The last Class action's class is in an assembly with a type that fails to load (its base class's assembly is gone).
             var compiler = new Microsoft.CSharp.CSharpCodeProvider();

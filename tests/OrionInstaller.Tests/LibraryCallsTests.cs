@@ -180,7 +180,7 @@ namespace OrionInstaller.Tests
         {
             Assert.Equal(3, new ApplicationLauncher().LaunchModal(null, "/bin/sh", "-c \"exit 3\""));
             // A program that can't start: the caller gets the error, the process goes on.
-            Assert.ThrowsAny<System.ComponentModel.Win32Exception>(() => new ApplicationLauncher().LaunchModal(null, "/nonexistent/setup", ""));
+            Assert.Throws<InvalidOperationException>(() => new ApplicationLauncher().LaunchModal(null, "", ""));
         }
     }
 }

@@ -79,7 +79,9 @@ namespace OrionInstaller.Tests
 
             // The page's work throws (its chain was started already): the failure page, not the finished one.
             sheet = WizardHarness.Create(WizardHarness.Manifest("", Shell("Tool", "true")), NoLanguage);
-            WizardHarness.Field<OrionInstallerLib.InstallChain>(sheet, "_chain").StartInstall();
+            var chain = WizardHarness.Field<OrionInstallerLib.InstallChain>(sheet, "_chain");
+            chain.StartInstall();
+            chain.WaitForInstall();
             Assert.Equal(string.Format(TextContent.OINSTDATA_VB1_22, "Orion Test"), EndInstall(sheet, StartInstall(sheet)));
             sheet.Dispose();
         }
@@ -90,9 +92,12 @@ namespace OrionInstaller.Tests
             var icon = Marker() + ".png";
             using (var bitmap = new System.Drawing.Bitmap(465, 104))
                 bitmap.Save(icon, System.Drawing.Imaging.ImageFormat.Png);
+            var memory = new log4net.Appender.MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(memory);
             var sheet = WizardHarness.Create(WizardHarness.Manifest("<SocialIcons><Icon Path='" + icon + "' Url='http://127.0.0.1:9/'/></SocialIcons>", Shell("Tool", "sleep 1")), NoLanguage);
-            try { System.Net.Dns.GetHostEntry("www.vendor.example"); } catch (Exception) { } // the program's own check has ended by then
-            WizardHarness.Pump(milliseconds: 500);
+            // The program's own connection check has ended: no internet here, so the test sets it.
+            Assert.True(WizardHarness.Pump(() => memory.GetEvents().Any(e => e.RenderedMessage.Contains("connected to internet"))));
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root.RemoveAppender(memory);
             WizardHarness.Field<OrionInstallerLib.InstallerSettings>(sheet, "_settings").IsConnectedToInternet = true;
             var page = StartInstall(sheet);
             var panel = WizardHarness.Field<Panel>(page, "panelSocialIcons");

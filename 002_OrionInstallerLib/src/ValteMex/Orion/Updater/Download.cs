@@ -193,8 +193,9 @@ namespace ValteMex.Orion.Updater
                 else
                 {
                     responseStream.Close();
-                    // A response without a length (-1) is taken as whole when its stream ends.
-                    if (state.ContentLength >= 0 && state.TotalBytesRead != state.ContentLength)
+                    // A response without a length (-1) is taken as whole when its stream ends, unless
+                    // a retry resumed it.
+                    if (state.ContentLength >= 0 ? state.TotalBytesRead != state.ContentLength : state.Exceptions.Any())
                     {
                         state.Retries = 0;
                         throw new Exception("Content is corrupted.");

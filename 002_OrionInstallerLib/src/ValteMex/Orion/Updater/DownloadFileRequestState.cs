@@ -71,7 +71,7 @@ namespace ValteMex.Orion.Updater
         {
             get
             {
-                if(TotalBytesRead == 0)
+                if(TotalBytesRead == 0 || ContentLength <= 0)
                 {
                     return new TimeSpan(0);
                 }
