@@ -50,7 +50,7 @@ namespace OrionInstaller
             base.Controls.Add(this.errorMessage);
             base.Controls.Add(this.errorIcon);
             base.Name = "ErrorPage";
-            base.SetActive += new global::System.ComponentModel.CancelEventHandler(this.BadPreviousCoreVersionPage_SetActive);
+            base.SetActive += new global::System.ComponentModel.CancelEventHandler(this.ErrorPage_SetActive);
             base.Controls.SetChildIndex(this.errorIcon, 0);
             base.Controls.SetChildIndex(this.errorMessage, 0);
             base.Controls.SetChildIndex(this.Banner, 0);

@@ -20,7 +20,7 @@ namespace OrionInstaller
         /// Wired as SetActive for every ErrorPage and its subclasses. It leaves only Finish enabled
         /// and disables Cancel.
         /// </summary>
-        private void BadPreviousCoreVersionPage_SetActive(object sender, CancelEventArgs e)
+        private void ErrorPage_SetActive(object sender, CancelEventArgs e)
         {
             SetWizardButtons(WizardButtons.Finish);
             EnableCancelButton(false);

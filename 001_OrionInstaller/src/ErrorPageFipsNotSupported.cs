@@ -11,10 +11,8 @@ namespace OrionInstaller
     {
         public ErrorPageFipsNotSupported(string installName)
         {
-            var text = TextContent.OINSTDATA_VB1_53;
-
             // Sets the message shown by the base ErrorPage.
-            ErrorText = text;
+            ErrorText = TextContent.OINSTDATA_VB1_53;
         }
     }
 }

@@ -5,9 +5,7 @@ namespace OrionInstaller
         public ErrorPageWSUSDetected(string installName) : base()
         {
             // Shown text comes from the localized text table.
-            string message = TextContent.OINSTDATA_LK0_2;
-
-            this.ErrorText = message;
+            this.ErrorText = TextContent.OINSTDATA_LK0_2;
         }
     }
 }
