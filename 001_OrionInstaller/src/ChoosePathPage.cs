@@ -100,9 +100,8 @@ namespace OrionInstaller
         {
             Banner.Title.Text = TextContent.OINSTDATA_VB1_79;
             browseButton.Text = TextContent.OINSTDATA_VB1_80;
-            string instructionsTranslated = TextContent.OINSTDATA_VB1_81;
             // The translated string must contain {0} for the install name.
-            instructions.Text = String.Format(instructionsTranslated, _settings.InstallName);
+            instructions.Text = String.Format(TextContent.OINSTDATA_VB1_81, _settings.InstallName);
         }
     }
 }

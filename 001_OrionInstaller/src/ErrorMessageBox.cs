@@ -93,7 +93,7 @@ namespace OrionInstaller
             // LinkData stays null if no URL was assigned, and then the click does nothing.
             if (e.Link != null && e.Link.LinkData != null)
             {
-                WizardPage.OpenUrlLink(e.Link.LinkData.ToString(), (Control)this, false);
+                WizardPage.OpenUrlLink(e.Link.LinkData.ToString(), this, false);
             }
         }
 

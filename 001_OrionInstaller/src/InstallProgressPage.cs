@@ -243,7 +243,7 @@ namespace OrionInstaller
 
             descriptionLabel.Text = String.Format( TextContent.OINSTDATA_VB1_87, text );
             
-            OipClient.Instance.Event($"{Program.ProductName} Installer", "", $"InstallProgressPage: {(string)descriptionLabel.Text}");
+            OipClient.Instance.Event($"{Program.ProductName} Installer", "", $"InstallProgressPage: {descriptionLabel.Text}");
         }
 
         /// <summary>
@@ -299,8 +299,7 @@ namespace OrionInstaller
                 _installChain.SetInstallerVariable("ADTestsIgnored", _settings.IsADTestsIgnored ? "/IgnoreTestResults" : string.Empty);
                 _installChain.AddInstallerVariable( "VolumeInstallPath", _settings.VolumeInstaller );
                 _installChain.AddInstallerVariable( "InstallerCulture", _settings.InstallerCulture );
-                var oipEventStr = $"Background Worker thread activated. Install Path: {(string)_settings.InstallPath}, Install Type: {_settings.InstallationTypeAsConfigurationString}, Install is silent: {_settings.IsSilentInstall}";
-                OipClient.Instance.Event($"{Program.ProductName} Installer", "", oipEventStr);
+                OipClient.Instance.Event($"{Program.ProductName} Installer", "", $"Background Worker thread activated. Install Path: {_settings.InstallPath}, Install Type: {_settings.InstallationTypeAsConfigurationString}, Install is silent: {_settings.IsSilentInstall}");
 
                 _installChain.StartInstall();
                 // Blocks until the whole chain has finished, so RunWorkerCompleted fires only

@@ -30,29 +30,28 @@ namespace OrionInstaller
 
             InitializeComponent();
 
-      var expressInstallManager = new ExpressInstallManager(_chain, _settings);
-      var dpiWinPcapInstallManager = new DPIWinPcapInstallManager(_chain, _settings);
-      var upgradeManager = new UpgradeManager(settings.MinimumCoreVersionOverride,
-                                                          settings.MinimumCoreVersionErrorMessage,
-                                                          chain, settings.CheckMinimalVersionsOnly, Program.ProductName);
-      var systemInformation = new OrionInstallerLib.SystemInformation();
+            var expressInstallManager = new ExpressInstallManager(_chain, _settings);
+            var dpiWinPcapInstallManager = new DPIWinPcapInstallManager(_chain, _settings);
+            var upgradeManager = new UpgradeManager(settings.MinimumCoreVersionOverride,
+                                                    settings.MinimumCoreVersionErrorMessage,
+                                                    chain, settings.CheckMinimalVersionsOnly, Program.ProductName);
+            var systemInformation = new OrionInstallerLib.SystemInformation();
 
-      var isIisInstalled = systemInformation.IsIISInstalled;
-      var isPollerOnlyInstall = _settings.InstallationType.Evaluate(variablesManager) == OrionInstallerLib.InstallationType.InstallationEnumType.NPMCP ||
-                                _settings.InstallationType.Evaluate(variablesManager) == OrionInstallerLib.InstallationType.InstallationEnumType.NPMCP_NTA;
+            var isIisInstalled = systemInformation.IsIISInstalled;
+            var isPollerOnlyInstall = _settings.InstallationType.Evaluate(variablesManager) == OrionInstallerLib.InstallationType.InstallationEnumType.NPMCP ||
+                                      _settings.InstallationType.Evaluate(variablesManager) == OrionInstallerLib.InstallationType.InstallationEnumType.NPMCP_NTA;
 
-      var oipEventStr = $"InstallWizardSheet constructor. Is IIS Installed: {isIisInstalled} Is Poller Only Install: {isPollerOnlyInstall}";
-      OipEvent($"{Program.ProductName} Installer", "InstallWizardSheet.Initialize", oipEventStr, true, 0);
+            OipEvent($"{Program.ProductName} Installer", "InstallWizardSheet.Initialize", $"InstallWizardSheet constructor. Is IIS Installed: {isIisInstalled} Is Poller Only Install: {isPollerOnlyInstall}", true, 0);
 
-      OipEvent($"{Program.ProductName} Installer", "InstallWizardSheet.Initialize", $"Installer Contains SQL Express(Eval/FullWithSQL): {expressInstallManager.IsExpressInstallAvailable}", true, 0);
+            OipEvent($"{Program.ProductName} Installer", "InstallWizardSheet.Initialize", $"Installer Contains SQL Express(Eval/FullWithSQL): {expressInstallManager.IsExpressInstallAvailable}", true, 0);
 
-      // When a previous install exists its path replaces the configured one, so the path page
-      // opens on the existing location.
-      if ( upgradeManager.PreviousInstallPath != null )
-      {
-          _settings.InstallPath = upgradeManager.PreviousInstallPath;
-      }
-      
+            // When a previous install exists its path replaces the configured one, so the path page
+            // opens on the existing location.
+            if ( upgradeManager.PreviousInstallPath != null )
+            {
+                _settings.InstallPath = upgradeManager.PreviousInstallPath;
+            }
+
             // A stop page is the wizard's only page.
             var stopPage = GetStopPage( upgradeManager, variablesManager, expressInstallManager );
             if ( stopPage != null )
@@ -95,10 +94,8 @@ namespace OrionInstaller
             {
                 //use  InstallerInfo x.DisplayName == "ValteMex Orion Network Performance Monitor" versus string.Equal as DisplayName might be localized.
                 var npmInstaller = _chain.AllInstallers.FirstOrDefault(x => x.DisplayName == "ValteMex Orion Network Performance Monitor");
-                bool olderInstall = npmInstaller != null && npmInstaller.Version != null && npmInstaller.VersionInstalled != null
-                                    && npmInstaller.Version <= npmInstaller.VersionInstalled;
-
-                return olderInstall;
+                return npmInstaller != null && npmInstaller.Version != null && npmInstaller.VersionInstalled != null
+                       && npmInstaller.Version <= npmInstaller.VersionInstalled;
             }
         }
 

@@ -261,7 +261,7 @@ namespace OrionInstaller
                     {
                         string msiVersion = installer.Version == null ? string.Empty : string.Format(", MSI ver.: {0}", installer.Version);
                         string installedVersion = installer.VersionInstalled == null ? string.Empty : string.Format(", installed ver.: {0}", installer.VersionInstalled);
-                        message = string.Format("   {0} (enabled: {1}{2}{3})", installer.DisplayName, ((VariableContent<bool>)installer.Enabled).Evaluate(variablesManager), msiVersion, installedVersion);
+                        message = string.Format("   {0} (enabled: {1}{2}{3})", installer.DisplayName, installer.Enabled.Evaluate(variablesManager), msiVersion, installedVersion);
                         log.Debug(message);
                         OipClient.Instance.Event(ProductName + " Installer", "", message, true, 0L);
                     }
@@ -312,11 +312,8 @@ namespace OrionInstaller
                     TaskContinuationOptions.NotOnRanToCompletion | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.ExecuteSynchronously);
         }
 
-        private static void IsConnectedToInternet(object args)
+        private static void IsConnectedToInternet(InstallerSettings settings)
         {
-            // Declared as object; anything other than InstallerSettings fails this cast and faults
-            // the task.
-            InstallerSettings settings = (InstallerSettings)args;
             try
             {
                 IPHostEntry hostEntry = Dns.GetHostEntry("www.vendor.example");
