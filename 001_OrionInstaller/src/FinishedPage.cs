@@ -14,7 +14,7 @@ namespace OrionInstaller
     {
         private readonly InstallerSettings _settings;
         private readonly InstallChain _chain;
-        private bool _hasFinishedSucessfully;
+        private bool _hasFinishedSuccessfully;
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         public FinishedPage(InstallerSettings settings, InstallChain chain)
@@ -24,7 +24,7 @@ namespace OrionInstaller
 
             // Starts true. Only SetCanceledPage and SetFailurePage clear it, and nothing sets it
             // back.
-            _hasFinishedSucessfully = true;
+            _hasFinishedSuccessfully = true;
 
             InitializeComponent();
 
@@ -66,7 +66,7 @@ namespace OrionInstaller
 
         public void SetCanceledPage()
         {
-            _hasFinishedSucessfully = false;
+            _hasFinishedSuccessfully = false;
 
             headerLabel.Text = String.Format(TextContent.OINSTDATA_VB1_20, _settings.InstallName);
             infoLabel.Text = String.Format(TextContent.OINSTDATA_VB1_21, _settings.InstallName);
@@ -74,7 +74,7 @@ namespace OrionInstaller
 
         public void SetFailurePage()
         {
-            _hasFinishedSucessfully = false;
+            _hasFinishedSuccessfully = false;
 
             headerLabel.Text = String.Format(TextContent.OINSTDATA_VB1_22, _settings.InstallName);
             infoLabel.Text = String.Format(TextContent.OINSTDATA_VB1_23, _settings.InstallName);
@@ -83,7 +83,7 @@ namespace OrionInstaller
         private void FinishedPage_WizardFinish(object sender, CancelEventArgs e)
         {
             // After a cancel or failure, no post-install actions run and no reboot happens.
-            if (!_hasFinishedSucessfully)
+            if (!_hasFinishedSuccessfully)
             {
                 OipClient.Instance.Event(Program.ProductName + " Installer", "", "FinishedPage indicates the install was not successful.", false);
                 return;
@@ -149,7 +149,7 @@ namespace OrionInstaller
         private void FinishedPage_ChangeUiCulture(object sender, UICultureEventArgs e)
         {
             // Keeps the cancel or failure text instead of overwriting it with the success text.
-            if (!_hasFinishedSucessfully)
+            if (!_hasFinishedSuccessfully)
             {
                 return;
             }

@@ -52,24 +52,24 @@ namespace OrionInstaller
 
                     if (File.Exists(source))
                     {
-                        var capsule = new PictureBox();
-                        capsule.Load(source);
-                        capsule.MouseEnter += PictureBoxMouseEnter;
-                        capsule.MouseLeave += PictureBoxMouseLeave;
-                        capsule.MouseClick += PictureBoxClicked;
+                        var pictureBox = new PictureBox();
+                        pictureBox.Load(source);
+                        pictureBox.MouseEnter += PictureBoxMouseEnter;
+                        pictureBox.MouseLeave += PictureBoxMouseLeave;
+                        pictureBox.MouseClick += PictureBoxClicked;
 
-                        panelSocialIcons.Controls.Add(capsule);
+                        panelSocialIcons.Controls.Add(pictureBox);
 
-                        capsule.Tag = target;
-                        capsule.Width = 465;
-                        capsule.Height = 104;
-                        capsule.Top = 30;
-                        capsule.Left = 17 + iconOffset;
-                        capsule.BringToFront();
+                        pictureBox.Tag = target;
+                        pictureBox.Width = 465;
+                        pictureBox.Height = 104;
+                        pictureBox.Top = 30;
+                        pictureBox.Left = 17 + iconOffset;
+                        pictureBox.BringToFront();
 
                         // Advances by the icon width plus a 7 pixel gap, e.g. the second icon
                         // starts at 17 + 465 + 7 = 489.
-                        iconOffset += capsule.Width + 7;
+                        iconOffset += pictureBox.Width + 7;
                     }
                 }
             }
