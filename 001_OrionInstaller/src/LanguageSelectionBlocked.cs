@@ -89,7 +89,7 @@ namespace OrionInstaller
             this.SetActive += new System.ComponentModel.CancelEventHandler(this.LanguageSelectionBlocked_SetActive);
             this.WizardRetry += new Wizard.UI.WizardPageEventHandler(this.LanguageSelectionBlocked_WizardRetry);
             this.WizardBack += new Wizard.UI.WizardPageEventHandler(this.LanguageSelectionBlocked_WizardBack);
-            this.ChangeUiCulture += new Wizard.UI.ChangeUICulture(this.LanguageSelectionPage_ChangeUiCulture);
+            this.ChangeUiCulture += new Wizard.UI.ChangeUICulture(this.LanguageSelectionBlocked_ChangeUiCulture);
             this.Load += new System.EventHandler(this.LanguageSelectionBlocked_Load);
             this.Controls.SetChildIndex(this.Banner, 0);
             this.Controls.SetChildIndex(this.errorIcon, 0);
@@ -100,22 +100,22 @@ namespace OrionInstaller
             this.PerformLayout();
         }
 
-        private bool BlockInstllation()
+        private bool BlockInstallation()
         {
             // previousAsianCulture must be set before this runs; SetActive assigns it first. Any
             // culture starting with "ja" blocks, whatever its region.
             return previousAsianCulture.StartsWith("ja") && !Registry3264.IsEastAsianLanguageSupported();
         }
 
-        private void SwitchCulture(string cult)
+        private void SwitchCulture(string culture)
         {
             // The setting is stored even if the CultureInfo below cannot be created, so settings
             // and thread culture can then disagree.
-            _settings.InstallerCulture = cult;
+            _settings.InstallerCulture = culture;
 
             try
             { 
-                    Thread.CurrentThread.CurrentUICulture = new CultureInfo(cult);
+                    Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
             }
             catch (Exception)
             {    
@@ -124,10 +124,9 @@ namespace OrionInstaller
             }
 
             // Control texts are refreshed only when the page is hosted in an InstallWizardSheet.
-            Form form = this.FindForm();
-            if (form != null && (form is InstallWizardSheet))
+            if (this.FindForm() is InstallWizardSheet wizardSheet)
             {
-                ((InstallWizardSheet)(form)).UpdateTextInControls();
+                wizardSheet.UpdateTextInControls();
             }
         }
 
@@ -142,7 +141,7 @@ namespace OrionInstaller
 
         private void LanguageSelectionBlocked_WizardBack(Object sender, CancelEventArgs e)
         {
-            if (BlockInstllation())
+            if (BlockInstallation())
             {
                 // Leaving while blocked keeps the interface in en-US, not the Japanese choice that
                 // could not be applied.
@@ -164,7 +163,7 @@ namespace OrionInstaller
             BlockOrJumpInWizardChain();
         }
 
-        private void LanguageSelectionPage_ChangeUiCulture(Object sender, UICultureEventArgs e)
+        private void LanguageSelectionBlocked_ChangeUiCulture(Object sender, UICultureEventArgs e)
         {
             // Before a language is chosen or loaded, the program's culture stands in, as on the
             // language page.
@@ -177,8 +176,7 @@ namespace OrionInstaller
             {
                 // Assumes at least two characters, for example "ja-JP" gives "ja".
                 string lang = previousAsianCulture.Substring(0, 2).ToLowerInvariant();
-                string linkData = $"http://docs.example/documentation/kbLoader.aspx?lang={lang}&kb=3715";
-                linkLabelKB.Links[0].LinkData = linkData;
+                linkLabelKB.Links[0].LinkData = $"http://docs.example/documentation/kbLoader.aspx?lang={lang}&kb=3715";
             }
         }
 
@@ -186,8 +184,7 @@ namespace OrionInstaller
         {
             try
             {
-                var linkData = e.Link.LinkData.ToString();
-                OpenUrlLink(linkData, true);
+                OpenUrlLink(e.Link.LinkData.ToString(), true);
 
             }
             catch (Exception ex)
@@ -205,7 +202,7 @@ namespace OrionInstaller
 
         private void BlockOrJumpInWizardChain()
         {
-            if (!BlockInstllation())
+            if (!BlockInstallation())
             {
                 SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
 

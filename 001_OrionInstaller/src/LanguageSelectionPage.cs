@@ -20,7 +20,7 @@ namespace OrionInstaller
     {
         #region private field
                 
-        private Label labelLWhichLanguage;
+        private Label labelWhichLanguage;
         private ListBox listBoxLanguageSelection;
         private readonly InstallerSettings _settings;
 
@@ -51,22 +51,22 @@ namespace OrionInstaller
 
         private void InitializeComponent()
         {
-            this.labelLWhichLanguage = new System.Windows.Forms.Label();
+            this.labelWhichLanguage = new System.Windows.Forms.Label();
             this.listBoxLanguageSelection = new System.Windows.Forms.ListBox();
             this.linkLabelKB = new System.Windows.Forms.LinkLabel();
             this.SuspendLayout();
             // 
-            // labelLWhichLanguage
+            // labelWhichLanguage
             // 
-            this.labelLWhichLanguage.AutoSize = true;
-            this.labelLWhichLanguage.Location = new System.Drawing.Point(25, 69);
-            this.labelLWhichLanguage.MaximumSize = new System.Drawing.Size(500, 0);
-            this.labelLWhichLanguage.Name = "labelLWhichLanguage";
-            this.labelLWhichLanguage.Size = new System.Drawing.Size(402, 13);
-            this.labelLWhichLanguage.TabIndex = 1;
-            this.labelLWhichLanguage.TabStop = true;
-            this.labelLWhichLanguage.Text = "Which language do you want Orion to use? This selection cannot be changed later.";
-            this.labelLWhichLanguage.ClientSizeChanged += new System.EventHandler(this.labelLWhichLanguage_ClientSizeChanged);
+            this.labelWhichLanguage.AutoSize = true;
+            this.labelWhichLanguage.Location = new System.Drawing.Point(25, 69);
+            this.labelWhichLanguage.MaximumSize = new System.Drawing.Size(500, 0);
+            this.labelWhichLanguage.Name = "labelWhichLanguage";
+            this.labelWhichLanguage.Size = new System.Drawing.Size(402, 13);
+            this.labelWhichLanguage.TabIndex = 1;
+            this.labelWhichLanguage.TabStop = true;
+            this.labelWhichLanguage.Text = "Which language do you want Orion to use? This selection cannot be changed later.";
+            this.labelWhichLanguage.ClientSizeChanged += new System.EventHandler(this.labelWhichLanguage_ClientSizeChanged);
             // 
             // listBoxLanguageSelection
             // 
@@ -89,11 +89,11 @@ namespace OrionInstaller
             this.linkLabelKB.TabIndex = 3;
             this.linkLabelKB.TabStop = true;
             this.linkLabelKB.Text = "How will this selection affect the software?";
-            this.linkLabelKB.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabelInfo_LinkClicked);
+            this.linkLabelKB.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabelKB_LinkClicked);
             // 
             // LanguageSelectionPage
             // 
-            this.Controls.Add(this.labelLWhichLanguage);
+            this.Controls.Add(this.labelWhichLanguage);
             this.Controls.Add(this.linkLabelKB);
             this.Controls.Add(this.listBoxLanguageSelection);
             this.Name = "LanguageSelectionPage";
@@ -103,7 +103,7 @@ namespace OrionInstaller
             this.Load += new System.EventHandler(this.LanguageSelectionPage_Load);
             this.Controls.SetChildIndex(this.listBoxLanguageSelection, 0);
             this.Controls.SetChildIndex(this.linkLabelKB, 0);
-            this.Controls.SetChildIndex(this.labelLWhichLanguage, 0);
+            this.Controls.SetChildIndex(this.labelWhichLanguage, 0);
             this.Controls.SetChildIndex(this.Banner, 0);
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -182,9 +182,8 @@ namespace OrionInstaller
             {
                 
                 // tryParents is false, so only cultures with their own resource set are listed.
-                // LCID 127 (the invariant culture) is skipped so the neutral resources do not add
-                // an entry.
-                if (resourceManager.GetResourceSet(ci, true, false) != null && ci.LCID != 127)
+                // The invariant culture is skipped so the neutral resources do not add an entry.
+                if (resourceManager.GetResourceSet(ci, true, false) != null && ci.LCID != CultureInfo.InvariantCulture.LCID)
                 {
                     // A list of zero or one supported languages means no filtering.
                     if (_settings.SupportedLanguages.Count <= 1 || _settings.SupportedLanguages.Contains(ci.TextInfo.CultureName))
@@ -223,58 +222,57 @@ namespace OrionInstaller
                 return;
             }
 
-            var cult = this.LanguageIndex[this.listBoxLanguageSelection.SelectedIndex];
+            var culture = this.LanguageIndex[this.listBoxLanguageSelection.SelectedIndex];
             // Two-letter neutral codes map to a specific culture. Codes not listed here, and codes
             // already longer than two letters, are kept unchanged.
-            if (cult.Length == 2)
+            if (culture.Length == 2)
             {
-                if (String.CompareOrdinal(cult, 0, "en", 0, 2) == 0)
+                if (String.CompareOrdinal(culture, 0, "en", 0, 2) == 0)
                 {
-                    cult = "en-US";
+                    culture = "en-US";
                 }
-                else if (String.CompareOrdinal(cult, 0, "is", 0, 2) == 0)
+                else if (String.CompareOrdinal(culture, 0, "is", 0, 2) == 0)
                 {
-                    cult = "is-IS";
+                    culture = "is-IS";
                 }
-                else if (String.CompareOrdinal(cult, 0, "ja", 0, 2) == 0)
+                else if (String.CompareOrdinal(culture, 0, "ja", 0, 2) == 0)
                 {
-                    cult = "ja-JP";
+                    culture = "ja-JP";
                 }
-                else if (String.CompareOrdinal(cult, 0, "sw", 0, 2) == 0)
+                else if (String.CompareOrdinal(culture, 0, "sw", 0, 2) == 0)
                 {
-                    cult = "sw-KE";
+                    culture = "sw-KE";
                 }
-                else if (String.CompareOrdinal(cult, 0, "fo", 0, 2) == 0)
+                else if (String.CompareOrdinal(culture, 0, "fo", 0, 2) == 0)
                 {
-                    cult = "fo-FO";
+                    culture = "fo-FO";
                 }
-                else if (String.CompareOrdinal(cult, 0, "he", 0, 2) == 0)
+                else if (String.CompareOrdinal(culture, 0, "he", 0, 2) == 0)
                 {
-                    cult = "he-IL";
+                    culture = "he-IL";
                 }
-                else if (String.CompareOrdinal(cult, 0, "de", 0, 2) == 0)
+                else if (String.CompareOrdinal(culture, 0, "de", 0, 2) == 0)
                 {
-                     cult = "de-DE";
+                     culture = "de-DE";
                 }
             }
 
-            _settings.InstallerCulture = cult;
+            _settings.InstallerCulture = culture;
             // Marks the culture as an explicit user choice rather than a default.
             _settings.InstallerCultureSelectedByUser = true;
             try
             {
                 // A failure is only logged; the setting above still holds the chosen culture.
-                Thread.CurrentThread.CurrentUICulture = new CultureInfo(cult);
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
             }
             catch (Exception)
             {
                 _log.ErrorFormat("Current UI culture can not be setted");
             }
 
-            Form form = this.FindForm();
-            if (form != null && (form is InstallWizardSheet))
+            if (this.FindForm() is InstallWizardSheet wizardSheet)
             {
-                ((InstallWizardSheet)(form)).UpdateTextInControls();
+                wizardSheet.UpdateTextInControls();
             }
         }
 
@@ -326,22 +324,19 @@ namespace OrionInstaller
         private void LanguageSelectionPage_ChangeUiCulture(Object sender,
                                                            UICultureEventArgs e)
         {
-            this.labelLWhichLanguage.Text = TextContent.OINSTDATA_VB1_85;
+            this.labelWhichLanguage.Text = TextContent.OINSTDATA_VB1_85;
 
             if (linkLabelKB.Links.Count > 0)
             {
-                string lang = TextContent.CurrentHelpLanguage;
-                string linkData = $"http://docs.example/documentation/kbLoader.aspx?lang={lang}&kb=3614";
-                linkLabelKB.Links[0].LinkData = linkData;
+                linkLabelKB.Links[0].LinkData = $"http://docs.example/documentation/kbLoader.aspx?lang={TextContent.CurrentHelpLanguage}&kb=3614";
             }
         }
         
-        private void linkLabelInfo_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void linkLabelKB_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             try
             {
-                var linkData = e.Link.LinkData.ToString();
-                OpenUrlLink(linkData, true);
+                OpenUrlLink(e.Link.LinkData.ToString(), true);
 
             }
             catch (Exception ex)
@@ -352,21 +347,16 @@ namespace OrionInstaller
             }
         }
 
-        private void labelLWhichLanguage_ClientSizeChanged(object sender, EventArgs e)
+        private void labelWhichLanguage_ClientSizeChanged(object sender, EventArgs e)
         {
             MoveLinkLabel();
         }
 
         private void MoveLinkLabel()
         {
-            Point loc = this.labelLWhichLanguage.Location;
-            int height = this.labelLWhichLanguage.Height;
-            Point loc2 = this.linkLabelKB.Location;
-
             // Keeps the link 5 px below the label as the label wraps within its 500 px maximum
             // width and grows.
-            Point newLoc2 = new System.Drawing.Point(loc2.X, loc.Y + height + 5);
-            this.linkLabelKB.Location = newLoc2;
+            this.linkLabelKB.Location = new Point(this.linkLabelKB.Location.X, this.labelWhichLanguage.Location.Y + this.labelWhichLanguage.Height + 5);
         }
 
         #endregion private methods
