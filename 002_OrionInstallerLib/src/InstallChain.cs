@@ -248,7 +248,7 @@ namespace OrionInstallerLib
 
                     installerSW.Stop();
                     var time = string.Format("Finished installer {0}.  Install took {1} seconds.", installer.DisplayName, (int) installerSW.Elapsed.TotalSeconds);
-                    _oip.Event(GlobalVariables.ProductName + " Installer", "", time, true, (int)installerSW.ElapsedMilliseconds);
+                    _oip.Event(GlobalVariables.ProductName + " Installer", "", time, true, installerSW.ElapsedMilliseconds);
                     _log.Debug(time);
                     InstallerEnd(this, new InstallerInfoEventArgs(installer));
                     startingTick += installer.InstallTickCount;
