@@ -247,9 +247,9 @@ namespace OrionInstallerLib
                     }
 
                     installerSW.Stop();
-                    var time = string.Format("Finished installer {0}.  Install took {1} seconds.", installer.DisplayName, (int) installerSW.Elapsed.TotalSeconds);
-                    _oip.Event(GlobalVariables.ProductName + " Installer", "", time, true, installerSW.ElapsedMilliseconds);
-                    _log.Debug(time);
+                    var message = string.Format("Finished installer {0}.  Install took {1} seconds.", installer.DisplayName, (int) installerSW.Elapsed.TotalSeconds);
+                    _oip.Event(GlobalVariables.ProductName + " Installer", "", message, true, installerSW.ElapsedMilliseconds);
+                    _log.Debug(message);
                     InstallerEnd(this, new InstallerInfoEventArgs(installer));
                     startingTick += installer.InstallTickCount;
                 } //EOF loop
