@@ -246,8 +246,8 @@ namespace OrionInstallerLib
                        };
 
             log.DebugFormat("Files In Use Arguments:");
-            int ax = 0;
-            foreach (var um in args.FilesInUse) log.DebugFormat("    {0}: \"{1}\"", ax++, um);
+            int index = 0;
+            foreach (var fileInUse in args.FilesInUse) log.DebugFormat("    {0}: \"{1}\"", index++, fileInUse);
 
             FilesInUse(this, args);
             log.DebugFormat("Files In Use: someone returned: {0} ({1})", args.Result, (int)args.Result);
