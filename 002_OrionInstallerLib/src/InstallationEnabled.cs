@@ -4,11 +4,11 @@ namespace OrionInstallerLib
 {
 	public sealed class InstallationEnabled : VariableContent<bool>
 	{
-		public InstallationEnabled(string installationType) : base(installationType)
+		public InstallationEnabled(string installationEnabledString) : base(installationEnabledString)
 		{
 		}
 
-		public InstallationEnabled(bool installationEnumType) : base(installationEnumType)
+		public InstallationEnabled(bool installationEnabled) : base(installationEnabled)
 		{
 		}
 
