@@ -91,22 +91,22 @@ namespace OrionInstallerLib
               // string is not a dotted version.
               if (Key == "NPM" && IsInstalled)
               {
-                  Version nPMver = new Version(InstalledVersion);
-                  if (nPMver.Major == 10 && nPMver.Minor == 1)
+                  Version npmVer = new Version(InstalledVersion);
+                  if (npmVer.Major == 10 && npmVer.Minor == 1)
                   {
-                      if (nPMver.Build <= 3)
+                      if (npmVer.Build <= 3)
                           return "10.1";
-                      if (nPMver.Build <= 5)
+                      if (npmVer.Build <= 5)
                           return "10.1.1";
-                      if (nPMver.Build <= 12)
+                      if (npmVer.Build <= 12)
                           return "10.1.2";
                       return "10.1.3";
                   }
-                  else if (nPMver.Major == 10 && nPMver.Minor == 2)
+                  else if (npmVer.Major == 10 && npmVer.Minor == 2)
                   {
-                      if (nPMver.Build <= 20)
+                      if (npmVer.Build <= 20)
                       {
-                          if (nPMver.Build <= 10)
+                          if (npmVer.Build <= 10)
                               return "10.2";
                           else
                               return "10.2.1";
@@ -114,83 +114,83 @@ namespace OrionInstallerLib
                       else
                           return "10.2.2";
                   }
-                  else if (nPMver.Major == 10 && nPMver.Minor == 3)
+                  else if (npmVer.Major == 10 && npmVer.Minor == 3)
                   {
-                      if (nPMver.Build <= 10)
+                      if (npmVer.Build <= 10)
                           return "10.3.0";
                       else
                           return "10.3.1";
                   }
-                  else if (nPMver.Major == 10 && nPMver.Minor == 4)
+                  else if (npmVer.Major == 10 && npmVer.Minor == 4)
                   {
-                      if (nPMver.Build <= 10)
+                      if (npmVer.Build <= 10)
                           return "10.4.0";
-                      if (nPMver.Build <= 20)
+                      if (npmVer.Build <= 20)
                           return "10.4.1";
                       return "10.4.2";
                   }
-                  else if (nPMver.Major == 10 && nPMver.Minor == 5)
+                  else if (npmVer.Major == 10 && npmVer.Minor == 5)
                   {
                       return "10.5";
                   }
 
                   // We no longer make it past the initial license agreement screen of the NPM installer when it's out
                   // of date, so there should never be a situation where we're patching say 10.1.1 to 10.1.11.
-                  if (nPMver.Build < 10)
-                      return string.Format("{0}.{1}", nPMver.Major, nPMver.Minor);
-                  else if (nPMver.Build < 10000 && nPMver.Major < 12)
-                      return string.Format("{0}.{1}.{2}", nPMver.Major, nPMver.Minor, nPMver.Build / 10);
+                  if (npmVer.Build < 10)
+                      return string.Format("{0}.{1}", npmVer.Major, npmVer.Minor);
+                  else if (npmVer.Build < 10000 && npmVer.Major < 12)
+                      return string.Format("{0}.{1}.{2}", npmVer.Major, npmVer.Minor, npmVer.Build / 10);
                   else
-                      return string.Format("{0}.{1}.{2}", nPMver.Major, nPMver.Minor, nPMver.Build / 10000);
+                      return string.Format("{0}.{1}.{2}", npmVer.Major, npmVer.Minor, npmVer.Build / 10000);
               }
               else if (Key == "NCM" && IsInstalled)
               {
-                  var nCMver = new Version(InstalledVersion);
+                  var ncmVer = new Version(InstalledVersion);
                   // Unlisted builds inside a matched major/minor fall out of the if chain and
                   // return nothing here, ending at the final return of the raw InstalledVersion.
-                  if (nCMver.Major == 7 && nCMver.Minor == 0)
+                  if (ncmVer.Major == 7 && ncmVer.Minor == 0)
                   {
-                      if (nCMver.Build == 2)
+                      if (ncmVer.Build == 2)
                           return "7.0";
-                      else if (nCMver.Build == 3)
+                      else if (ncmVer.Build == 3)
                           return "7.0.1";
-                      else if (nCMver.Build == 4)
+                      else if (ncmVer.Build == 4)
                           return "7.0.2";
                   }
-                  else if (nCMver.Major == 7 && nCMver.Minor == 1)
+                  else if (ncmVer.Major == 7 && ncmVer.Minor == 1)
                   {
-                      if (nCMver.Build == 2)
+                      if (ncmVer.Build == 2)
                           return "7.1.0";
-                      else if (nCMver.Build == 3)
+                      else if (ncmVer.Build == 3)
                           return "7.1.1";
                   }
-                  else if (nCMver.Major == 7 && nCMver.Minor == 2)
+                  else if (ncmVer.Major == 7 && ncmVer.Minor == 2)
                   {
-                      if (nCMver.Build == 3)
+                      if (ncmVer.Build == 3)
                           return "7.2.0";
-                      else if (nCMver.Build == 11)
+                      else if (ncmVer.Build == 11)
                           return "7.2.1";
-                      else if (nCMver.Build == 12)
+                      else if (ncmVer.Build == 12)
                           return "7.2.2";
                   }
-                  else if (nCMver.Major == 7 && nCMver.Minor == 3)
+                  else if (ncmVer.Major == 7 && ncmVer.Minor == 3)
                   {
-                      if (nCMver.Build == 3)
+                      if (ncmVer.Build == 3)
                           return "7.3.0";
-                      else if (nCMver.Build == 11)
+                      else if (ncmVer.Build == 11)
                           return "7.3.1";
-                      else if (nCMver.Build == 12)
+                      else if (ncmVer.Build == 12)
                           return "7.3.2";
                   }
-                  else if (nCMver.Major == 7 && nCMver.Minor == 4)
+                  else if (ncmVer.Major == 7 && ncmVer.Minor == 4)
                   {
-                      if (nCMver.Build == 2)
+                      if (ncmVer.Build == 2)
                           return "7.4.0";
-                      else if (nCMver.Build == 3)
+                      else if (ncmVer.Build == 3)
                           return "7.4.1";
                   }
-                  else if (nCMver.Major == 7 && nCMver.Minor == 5 && nCMver.Build == 2) return "7.5.0";
-                  else if (nCMver.Major == 7 && nCMver.Minor == 6) return "7.6.0";
+                  else if (ncmVer.Major == 7 && ncmVer.Minor == 5 && ncmVer.Build == 2) return "7.5.0";
+                  else if (ncmVer.Major == 7 && ncmVer.Minor == 6) return "7.6.0";
                   else
                   {
                       return InstalledVersion;
@@ -198,52 +198,52 @@ namespace OrionInstallerLib
               }
               else if (Key == "SRM" && IsInstalled)
               {
-                  var sRMver = new Version(InstalledVersion);
+                  var srmVer = new Version(InstalledVersion);
                   // SRM uses Revision, not Build, as its third display part; 6.1.x.2 shows as
                   // "6.1.0".
-                  if (sRMver.Major == 6)
+                  if (srmVer.Major == 6)
                   {
-                      if (sRMver.Minor == 0)
+                      if (srmVer.Minor == 0)
                           return "6.0.0";
-                      else if (sRMver.Minor == 1 && sRMver.Revision == 2)
+                      else if (srmVer.Minor == 1 && srmVer.Revision == 2)
                           return "6.1.0";
-                      else if (sRMver.Minor == 1 && sRMver.Revision == 11)
+                      else if (srmVer.Minor == 1 && srmVer.Revision == 11)
                           return "6.1.1";
-                      else if (sRMver.Minor == 2 && sRMver.Revision == 0)
+                      else if (srmVer.Minor == 2 && srmVer.Revision == 0)
                           return "6.2.0";
-                      else if (sRMver.Minor == 2 && sRMver.Revision == 1)
+                      else if (srmVer.Minor == 2 && srmVer.Revision == 1)
                           return "6.2.1";
-                      else if (sRMver.Minor == 3 && sRMver.Revision == 0)
+                      else if (srmVer.Minor == 3 && srmVer.Revision == 0)
                           return "6.3.0";
                   }
-                  return string.Format("{0}.{1}.{2}", sRMver.Major, sRMver.Minor, Math.Max(sRMver.Revision, 0));
+                  return string.Format("{0}.{1}.{2}", srmVer.Major, srmVer.Minor, Math.Max(srmVer.Revision, 0));
               }
               else if (Key == "SEUM" && IsInstalled)
               {
-                  var sEUMver = new Version(InstalledVersion);
-                  return string.Format("{0}.{1}.{2}", sEUMver.Major, sEUMver.Minor, Math.Max(sEUMver.Revision, 0));
+                  var seumVer = new Version(InstalledVersion);
+                  return string.Format("{0}.{1}.{2}", seumVer.Major, seumVer.Minor, Math.Max(seumVer.Revision, 0));
               }
               else if (Key == "EOC" && IsInstalled)
               {
-                  var eOCver = new Version(InstalledVersion);
-                  if (eOCver.Major == 1 && eOCver.Minor == 3)
+                  var eocVer = new Version(InstalledVersion);
+                  if (eocVer.Major == 1 && eocVer.Minor == 3)
                   {
-                      if (eOCver.Build == 803)
+                      if (eocVer.Build == 803)
                           return "1.3.0";
-                      else if (eOCver.Build == 1183)
+                      else if (eocVer.Build == 1183)
                           return "1.3.1";
-                      else if (eOCver.Build == 1552)
+                      else if (eocVer.Build == 1552)
                           return "1.3.2";
                   }
-                  else if (eOCver.Major == 1 && eOCver.Minor == 6)
+                  else if (eocVer.Major == 1 && eocVer.Minor == 6)
                   {
-                      if (eOCver.Build == 421)
+                      if (eocVer.Build == 421)
                           return "1.6.0";
-                      else if (eOCver.Build == 31)
+                      else if (eocVer.Build == 31)
                           return "1.6.1";
-                      else if (eOCver.Build == 38)
+                      else if (eocVer.Build == 38)
                           return "1.6.2";
-                      else if (eOCver.Build == 67)
+                      else if (eocVer.Build == 67)
                           return "1.6.3";
                   }
                   // Unlisted EOC versions show only Major.Minor.
@@ -251,69 +251,69 @@ namespace OrionInstallerLib
               }
               else if (Key == "APM" && IsInstalled)
               {
-                  var aPMVer = new Version(InstalledVersion);
-                  var aPMDisplayVer = string.Format("{0}.{1}.{2}", aPMVer.Major, aPMVer.Minor, Math.Max(aPMVer.Revision, 0));
+                  var apmVer = new Version(InstalledVersion);
+                  var apmDisplayVer = string.Format("{0}.{1}.{2}", apmVer.Major, apmVer.Minor, Math.Max(apmVer.Revision, 0));
                   // Any 5.2 build above 2000 is shown as 5.2.1 regardless of its revision.
-                  if (aPMVer.Major == 5 && aPMVer.Minor == 2 && aPMVer.Build > 2000)
+                  if (apmVer.Major == 5 && apmVer.Minor == 2 && apmVer.Build > 2000)
                       return "5.2.1";
-                  return aPMDisplayVer;
+                  return apmDisplayVer;
               }
               else if (Key == "NTA" && IsInstalled)
               {
-                  var nTAVer = new Version(InstalledVersion);
-                  if (nTAVer.Major == 3)
+                  var ntaVer = new Version(InstalledVersion);
+                  if (ntaVer.Major == 3)
                   {
-                      return String.Format("{0}.{1}", nTAVer.Major, nTAVer.Minor);
+                      return String.Format("{0}.{1}", ntaVer.Major, ntaVer.Minor);
                   }
-                  if (nTAVer.Major == 4)
+                  if (ntaVer.Major == 4)
                   {
-                      if (nTAVer.Minor == 0)
+                      if (ntaVer.Minor == 0)
                       {
-                          if (nTAVer.Build == 2540)
+                          if (ntaVer.Build == 2540)
                               return "4.0.0";
-                          else if (nTAVer.Build == 2620)
+                          else if (ntaVer.Build == 2620)
                               return "4.0.1";
-                          else if (nTAVer.Build == 3431)
+                          else if (ntaVer.Build == 3431)
                               return "4.0.2";
-                          else if (nTAVer.Build == 3438)
+                          else if (ntaVer.Build == 3438)
                               return "4.0.3";
 
                       }
-                      else if (nTAVer.Minor == 1)
+                      else if (ntaVer.Minor == 1)
                       {
-                          if (nTAVer.Build == 591)
+                          if (ntaVer.Build == 591)
                               return "4.1.0";
-                          else if (nTAVer.Build == 9324)
+                          else if (ntaVer.Build == 9324)
                               return "4.1.1";
-                          else if (nTAVer.Build == 9813)
+                          else if (ntaVer.Build == 9813)
                               return "4.1.2";
                       }
-                      else if (nTAVer.Minor == 2)
+                      else if (ntaVer.Minor == 2)
                       {
-                          if (nTAVer.Build == 1585)
+                          if (ntaVer.Build == 1585)
                               return "4.2.0";
-                          else if (nTAVer.Build == 2364)
+                          else if (ntaVer.Build == 2364)
                               return "4.2.1";
-                          else if (nTAVer.Build > 3105)
+                          else if (ntaVer.Build > 3105)
                               return "4.2.2";
                       }
 
                   }
-                  return nTAVer.ToString(2);
+                  return ntaVer.ToString(2);
               }
               else if (Key == "PM" && IsInstalled)
               {
-                  var pMVer = new Version(InstalledVersion);
-                  if (pMVer.Major == 1)
+                  var pmVer = new Version(InstalledVersion);
+                  if (pmVer.Major == 1)
                   {
-                      return String.Format("{0}.{1}", pMVer.Major, pMVer.Minor);
+                      return String.Format("{0}.{1}", pmVer.Major, pmVer.Minor);
                   }
-                  if (pMVer.Major == 2)
+                  if (pmVer.Major == 2)
                   {
                       // For 2.0 the third part is Revision, while 2.1 and later use Build via
                       // ToString(3).
-                      if (pMVer.Minor == 0) return string.Format("{0}.{1}.{2}", pMVer.Major, pMVer.Minor, Math.Max(pMVer.Revision, 0));
-                      if (pMVer.Minor == 1) return pMVer.ToString(3);
+                      if (pmVer.Minor == 0) return string.Format("{0}.{1}.{2}", pmVer.Major, pmVer.Minor, Math.Max(pmVer.Revision, 0));
+                      if (pmVer.Minor == 1) return pmVer.ToString(3);
                   }
                   // ToString(3) throws if the installed version has only two parts.
                   return new Version(InstalledVersion).ToString(3);
