@@ -177,11 +177,11 @@ namespace OrionInstallerLib
                                               @"https://support.valtemex.com/Success_Center"));
             }
 
-            var supportedLanguagesElement = (string)settingsElement.Element("SupportedLanguages");
-            if (supportedLanguagesElement != null)
+            var supportedLanguages = (string)settingsElement.Element("SupportedLanguages");
+            if (supportedLanguages != null)
             {
                 // Splitting keeps empty entries, so a trailing ';' adds an empty language name.
-                settings.SupportedLanguages.AddRange(supportedLanguagesElement.Split(';'));
+                settings.SupportedLanguages.AddRange(supportedLanguages.Split(';'));
             }
 
             return settings;
