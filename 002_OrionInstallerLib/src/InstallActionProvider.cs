@@ -18,8 +18,8 @@ namespace OrionInstallerLib
 		protected List<InstallAction> Load(XElement root, string elementName)
 		{
 			// Only the first child with this name is read; further ones are ignored.
-			var fileElement = root.Element(elementName);
-			if (fileElement == null)
+			var actionsElement = root.Element(elementName);
+			if (actionsElement == null)
 			{
 				_log.InfoFormat("No {0} elements defined.", elementName);
 				return new List<InstallAction>();
@@ -28,9 +28,9 @@ namespace OrionInstallerLib
 			var actions = new List<InstallAction>();
 		    // The list is grouped by kind, commands then registry then class actions, not by
 		    // Order; callers must sort by Order if it matters.
-		    actions.AddRange(fileElement.Elements("Command").Select(x=> CreateInstallActionCommand(x)).ToList());
-            actions.AddRange(fileElement.Elements("Registry").Select(x => CreateInstallActionRegistry(x)).ToList());
-            actions.AddRange(fileElement.Elements("Class").Select(x => CreateInstallActionClass(x)).ToList());
+		    actions.AddRange(actionsElement.Elements("Command").Select(x=> CreateInstallActionCommand(x)).ToList());
+            actions.AddRange(actionsElement.Elements("Registry").Select(x => CreateInstallActionRegistry(x)).ToList());
+            actions.AddRange(actionsElement.Elements("Class").Select(x => CreateInstallActionClass(x)).ToList());
             return actions;
 		}
 
