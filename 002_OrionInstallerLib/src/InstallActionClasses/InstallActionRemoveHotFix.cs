@@ -79,11 +79,11 @@ namespace OrionInstallerLib.InstallActionClasses
             };
         }
 
-        private static bool CheckIfHasInstaller(RegistryKey key, string versionName)
+        private static bool CheckIfHasInstaller(RegistryKey key, string valueName)
         {
             // The cast assumes WindowsInstaller is stored as a DWORD; any other type throws
             // InvalidCastException.
-            return !string.IsNullOrEmpty(versionName) && (int)key.GetValue(versionName) == 1;
+            return !string.IsNullOrEmpty(valueName) && (int)key.GetValue(valueName) == 1;
         }
 
         private void RemoveKeyFromRegistry(RegistryHotfixData data, RegistryView registryTypeView)
