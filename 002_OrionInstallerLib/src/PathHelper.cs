@@ -103,10 +103,10 @@ namespace OrionInstallerLib
 
             if (!File.Exists(prepend))
             {
-                var practical = Path.Combine(InstallerSettings.SubInstallersFolder, basePath, path);
-                if (File.Exists(practical))
+                var subInstallersPath = Path.Combine(InstallerSettings.SubInstallersFolder, basePath, path);
+                if (File.Exists(subInstallersPath))
                 {
-                    prepend = practical;
+                    prepend = subInstallersPath;
                 }
             }
 
