@@ -28,8 +28,7 @@ namespace OrionInstallerLib
             {
                 // The current type is evaluated on each read, so a variable change can alter the
                 // result after the installer lists are cached.
-                var result = AllowedInstallationTypes.Contains(CurrentInstallationType.Evaluate(_variablesManager));
-                return result;
+                return AllowedInstallationTypes.Contains(CurrentInstallationType.Evaluate(_variablesManager));
             }
         }
     }
