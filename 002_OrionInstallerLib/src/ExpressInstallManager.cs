@@ -141,16 +141,16 @@ namespace OrionInstallerLib
                 switch (type)
                 {
                     case 0:
-                        str.Add((byte)(BitConverter.ToUInt32(random, 0) % (10) + (uint)0x30));
+                        str.Add((byte)(BitConverter.ToUInt32(random, 0) % (10) + 0x30));
                         break;
                     case 1:
-                        str.Add((byte)(BitConverter.ToUInt32(random, 0) % (26) + (uint)0x61));
+                        str.Add((byte)(BitConverter.ToUInt32(random, 0) % (26) + 0x61));
                         break;
                     case 2:
-                        str.Add((byte)(BitConverter.ToUInt32(random, 0) % (26) + (uint)0x41));
+                        str.Add((byte)(BitConverter.ToUInt32(random, 0) % (26) + 0x41));
                         break;
                     case 3:
-                        str.Add((byte)(BitConverter.ToUInt32(random, 0) % (13) + (uint)0x23));
+                        str.Add((byte)(BitConverter.ToUInt32(random, 0) % (13) + 0x23));
                         break;
                     default:
                         break;
