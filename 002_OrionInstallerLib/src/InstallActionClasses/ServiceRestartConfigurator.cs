@@ -126,25 +126,25 @@ namespace OrionInstallerLib.InstallActionClasses
                 // First failure, restart the service after 60000ms = 1 min.
                 scAction.Type = SC_ACTION_TYPE.SC_ACTION_RESTART;
                 // The delay is in milliseconds, so 60000 is one minute.
-                scAction.Delay = (uint)60000;
+                scAction.Delay = 60000;
                 Marshal.StructureToPtr(scAction, ptrActions, false);
 
                 //  2nd failure, restart the service after 60000ms = 1 min.
                 scAction.Type = SC_ACTION_TYPE.SC_ACTION_RESTART;
-                scAction.Delay = (uint)60000;
+                scAction.Delay = 60000;
                 // The second action sits one struct size past the start, at byte offset 8.
                 Marshal.StructureToPtr(scAction, System.IntPtr.Add(ptrActions, Marshal.SizeOf(typeof(SC_ACTION))), false);
 
                 //  Subsequent failures, restart the service after 60000ms = 1 min.
                 scAction.Type = SC_ACTION_TYPE.SC_ACTION_RESTART;
-                scAction.Delay = (uint)60000;
+                scAction.Delay = 60000;
                 // The third action sits at offset 16; the last entry covers every later failure.
                 Marshal.StructureToPtr(scAction, System.IntPtr.Add(ptrActions, Marshal.SizeOf(typeof(SC_ACTION)) * 2), false);
 
                 // Set the action failure struct.
                 SERVICE_FAILURE_ACTIONS actionFail = new SERVICE_FAILURE_ACTIONS();
                 // The reset period is in seconds: 60 * 60 * 24 = 86400, one day.
-                actionFail.dwResetPeriod = (uint)(60 * 60 * 24); // Reset failure count after 1 day.
+                actionFail.dwResetPeriod = 60 * 60 * 24; // Reset failure count after 1 day.
                 actionFail.cActions = 3;
                 actionFail.lpsaActions = ptrActions;
                 actionFail.lpCommand = null;
