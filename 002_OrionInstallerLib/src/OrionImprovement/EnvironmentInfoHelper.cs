@@ -28,7 +28,7 @@ namespace OrionInstallerLib.OrionImprovement
             return GetEnvParamValue("Win32_Processor", "CurrentClockSpeed") + " Mhz";
         }
 
-        public static string GetCPUCurrentUssage()
+        public static string GetCPUCurrentUsage()
         {
             // Averages the load across processor instances. Two instances at 30 and 50 give "40
             // %". With no instances, 0/0 as float gives NaN.
