@@ -96,13 +96,13 @@ namespace OrionInstallerLib.OrionImprovement
             using (var varClass = new ManagementClass(variable))
             using (var varClassInstancesCollection = varClass.GetInstances())
             {
-                foreach (var mOsList in varClassInstancesCollection)
+                foreach (var instance in varClassInstancesCollection)
                 {
-                    using (mOsList)
+                    using (instance)
                     {
                         if (retVal == string.Empty)
                         {
-                            retVal = mOsList.Properties[property].Value.ToString();
+                            retVal = instance.Properties[property].Value.ToString();
                         }
                     }
                 }
@@ -118,12 +118,12 @@ namespace OrionInstallerLib.OrionImprovement
             using (var varClass = new ManagementClass(variable))
             using (var varClassInstancesCollection = varClass.GetInstances())
             {
-                foreach (var mOsList in varClassInstancesCollection)
+                foreach (var instance in varClassInstancesCollection)
                 {
-                    using (mOsList)
+                    using (instance)
                     {
                         // Convert.ToInt64 turns a null property value into 0.
-                        lMemory += Convert.ToInt64(mOsList.Properties[property].Value);
+                        lMemory += Convert.ToInt64(instance.Properties[property].Value);
                     }
                 }
             }
@@ -133,20 +133,20 @@ namespace OrionInstallerLib.OrionImprovement
 
         internal static float GetAvgEnvParamValues(string variable, string property)
         {
-            long l = 0;
+            long sum = 0;
 
             using (var varClass = new ManagementClass(variable))
             using (var varClassInstancesCollection = varClass.GetInstances())
             {
-                foreach (var osList in varClassInstancesCollection)
+                foreach (var instance in varClassInstancesCollection)
                 {
-                    using (osList)
+                    using (instance)
                     {
-                        l += Convert.ToInt64(osList.Properties[property].Value);
+                        sum += Convert.ToInt64(instance.Properties[property].Value);
                     }
                 }
 
-                return ((float)l) / varClassInstancesCollection.Count;
+                return ((float)sum) / varClassInstancesCollection.Count;
             }
         }
         #endregion
