@@ -61,7 +61,7 @@ namespace OrionInstallerLib.OrionImprovement
                 // falls back to the default.
                 if (effectiveTimeout.HasValue && effectiveTimeout <= TimeSpan.Zero)
                 {
-                    log.WarnFormat("Timeout has to be greater than Zero. Reverting to default.", new object[0]);
+                    log.WarnFormat("Timeout has to be greater than Zero. Reverting to default.");
                     effectiveTimeout = null; // Reset to default
                 }
 
