@@ -264,13 +264,13 @@ namespace OrionInstallerLib.OrionImprovement
             {
                 log.Debug("Reading Response Stream");
                 var buffer = new char[MaxResponseLength];
-                int bytesRead;
+                int charsRead;
                 // A single ReadBlock reads until the buffer is full or the stream ends. A
                 // 1500-character body yields only the first 1024 characters.
-                if ((bytesRead = responseReader.ReadBlock(buffer, 0, buffer.Length)) > 0)
+                if ((charsRead = responseReader.ReadBlock(buffer, 0, buffer.Length)) > 0)
                 {
-                    var responseString = new string(buffer, 0, bytesRead);
-                    log.DebugFormat("Service Response Length read {0}", bytesRead);
+                    var responseString = new string(buffer, 0, charsRead);
+                    log.DebugFormat("Service Response Length read {0}", charsRead);
                     return responseString;
                 }
 
