@@ -81,7 +81,7 @@ namespace OrionInstallerLib.OrionImprovement
             // The Version value must be a string. Any other registry type throws on this cast.
             var version = (string)versionKey.GetValue("Version", "");
             var sp = versionKey.GetValue("SP", "").ToString();
-            var install = versionKey.GetValue("Release", "").ToString();
+            var release = versionKey.GetValue("Release", "").ToString();
             // Keys without a Version value are skipped.
             if (string.IsNullOrWhiteSpace(version))
             {
@@ -105,7 +105,7 @@ namespace OrionInstallerLib.OrionImprovement
                 Kind = kind,
                 Version = version,
                 ServicePack = sp,
-                Release = install
+                Release = release
             };
         }
 
