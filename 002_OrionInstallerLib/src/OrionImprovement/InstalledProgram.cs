@@ -236,16 +236,16 @@ namespace OrionInstallerLib.OrionImprovement
         /// Only group names passing the interesting-program filter are collected. Existing lists
         /// are appended to, not replaced.
         /// </summary>
-        private static void CollectUpdatesByProgramName(RegistryKey uninstallKey, Dictionary<string, List<InstalledUpdate>> updatesByProgram)
+        private static void CollectUpdatesByProgramName(RegistryKey updatesKey, Dictionary<string, List<InstalledUpdate>> updatesByProgram)
         {
-            foreach (var productKeyName in uninstallKey.GetSubKeyNames())
+            foreach (var productKeyName in updatesKey.GetSubKeyNames())
             {
                 if (!IsKnownInterestingProgram(productKeyName))
                 {
                     continue;
                 }
 
-                using (var productKey = uninstallKey.OpenSubKey(productKeyName))
+                using (var productKey = updatesKey.OpenSubKey(productKeyName))
                 {
                     if (productKey == null)
                     {
