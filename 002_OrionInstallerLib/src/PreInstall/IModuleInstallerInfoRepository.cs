@@ -14,7 +14,7 @@ namespace OrionInstallerLib.PreInstall
         /// </summary>
         bool HasModule(string productTag);
         bool TryGetModuleInstaller(string productTag, System.Version productInternalVersion, out ModuleInstallerInfo moduleInstallerInfo);
-        IEnumerable<ModuleInstallerInfo> GetModuleInstallers(string productTab);
+        IEnumerable<ModuleInstallerInfo> GetModuleInstallers(string productTag);
         /// <summary>
         /// The overload without a tag returns installers for every module.
         /// </summary>
