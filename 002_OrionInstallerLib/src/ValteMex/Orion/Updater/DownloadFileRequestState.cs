@@ -73,7 +73,7 @@ namespace ValteMex.Orion.Updater
             {
                 if(TotalBytesRead == 0 || ContentLength <= 0)
                 {
-                    return new TimeSpan(0);
+                    return TimeSpan.Zero;
                 }
                 var elapsed = DateTime.UtcNow - DownloadStarted;
                 var remaining = TimeSpan.FromTicks((long)((double)elapsed.Ticks * ContentLength / TotalBytesRead) - elapsed.Ticks);
