@@ -86,11 +86,11 @@ namespace OrionInstallerLib.Variables
         {
             get
             {
-                foreach (var variableName in _variables)
+                foreach (var variableEntry in _variables)
                 {
-                    foreach (var variable in variableName.Value)
+                    foreach (var variable in variableEntry.Value)
                     {
-                        yield return new KeyValuePair<string, IVariable>(variableName.Key, variable);
+                        yield return new KeyValuePair<string, IVariable>(variableEntry.Key, variable);
                     }
                 }
             }
@@ -101,9 +101,9 @@ namespace OrionInstallerLib.Variables
         /// </summary>
         public IEnumerator<KeyValuePair<string, string>> GetEnumerator()
         {
-            foreach (var variableName in _variables)
+            foreach (var variableEntry in _variables)
             {
-                yield return new KeyValuePair<string, string>(variableName.Key, Evaluate(variableName.Key));
+                yield return new KeyValuePair<string, string>(variableEntry.Key, Evaluate(variableEntry.Key));
             }
         }
 
