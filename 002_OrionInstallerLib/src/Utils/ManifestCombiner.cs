@@ -218,11 +218,11 @@ namespace OrionInstallerLib.Utils
                         // The merged list contains the template's own children, so they are
                         // removed before being re-added. An empty result leaves an empty
                         // ServicesToSkip element.
-                        var mcs = MergeServices(ts, setting);
+                        var mergedServices = MergeServices(ts, setting);
                         ts.RemoveNodes();
-                        if (mcs.Count > 0)
+                        if (mergedServices.Count > 0)
                         {
-                            ts.Add(mcs);
+                            ts.Add(mergedServices);
                         }
                     }
 
