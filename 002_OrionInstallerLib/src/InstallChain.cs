@@ -557,7 +557,7 @@ namespace OrionInstallerLib
                 string message;
                 // This one known exit code from SQLExpress gets its own message for the user.
                 // Every invalid exit code still throws below.
-                if (info.Name == "SQLExpress" && exitCode == -2053898239)
+                if (info.Name == NamedInstallers.SqlExpress && exitCode == -2053898239)
                 {
                     // .NET 3.5 SP1 install has returned an error. The usual culprit is that Windows Update would like to reboot
                     // we give a specific warning for this scenario
