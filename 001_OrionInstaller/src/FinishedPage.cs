@@ -95,13 +95,13 @@ namespace OrionInstaller
 
             // Join blocks the UI thread until the actions end. This keeps the steps strictly in
             // order, but no window messages are processed meanwhile.
-            Thread t1 = new Thread(delegate()
+            Thread firstPass = new Thread(delegate()
             {
                 _chain.ProcessPostInstallerActions(true, false, _settings.InstallPath, _settings.SkipActions);
             });
 
-            t1.Start();
-            t1.Join();
+            firstPass.Start();
+            firstPass.Join();
 
             // NeedsReboot is read only after the first pass has run. The answer must exist before
             // the second pass, which receives it.
@@ -109,13 +109,13 @@ namespace OrionInstaller
 
             Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(Program.CurrentUIculture);
 
-            Thread t2 = new Thread(delegate()
+            Thread secondPass = new Thread(delegate()
             {
                 _chain.ProcessPostInstallerActions(false, rebootAtEnd, _settings.InstallPath, _settings.SkipActions);
             });
 
-            t2.Start();
-            t2.Join();
+            secondPass.Start();
+            secondPass.Join();
 
             OipClient.Instance.Event(Program.ProductName + " Installer", "", "FinishedPage rebootAtEnd: " + rebootAtEnd, true);
 

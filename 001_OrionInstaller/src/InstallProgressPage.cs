@@ -45,10 +45,10 @@ namespace OrionInstaller
             if (_settings.SocialIcons.Count > 0)
             {
                 int iconOffset = 0;
-                foreach (var setting in _settings.SocialIcons)
+                foreach (var socialIcon in _settings.SocialIcons)
                 {
-                    string source = setting.Item1;
-                    string target = setting.Item2;
+                    string source = socialIcon.Item1;
+                    string target = socialIcon.Item2;
 
                     if (File.Exists(source))
                     {
